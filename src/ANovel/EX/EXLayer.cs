@@ -1,0 +1,16 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace ANovel.EX
+{
+	//Graphicレイヤに屑ズーム対応する機能。
+	//EXレイヤをもってるかどうかで判定
+	public class EXLayer : GraphicLayer
+	{
+		public float zoomx = 100;
+		
+		public float zoomy = 100;
+		
+		public EXLayer():base(){}
+	}
+}

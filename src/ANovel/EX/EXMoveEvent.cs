@@ -1,0 +1,292 @@
+using UnityEngine;
+using System.Collections.Generic;
+
+namespace ANovel.EX
+{
+    public class EXMoveEvent : MoveEvent
+    {
+        new public static string addTagName = "wmove";
+
+        TAGData param;
+
+        EXLayerManager layers;
+        public EXObject target;
+
+        public EXObject.EVENTMODE STATE;
+
+        public List<double> path2 = new List<double>();
+
+        public override void initialize(TAGData elm)
+        {
+            setDefaultParam(elm);
+            layers = main.layers as EXLayerManager;
+            param = elm;
+        }
+
+        public override void start()
+        {
+            target = layers.GetObject(param);
+            if (target == null)
+            {
+                endFlag = true;
+                return;
+            }
+            STATE = target.STATE;
+            switch (STATE)
+            {
+                case EXObject.EVENTMODE.CHANGE:
+                case EXObject.EVENTMODE.ALLTRANS:
+                    layer = target.back;
+                    break;
+                case EXObject.EVENTMODE.ONLAYCHANGE:
+                    layer = target.fore;
+                    break;
+                case EXObject.EVENTMODE.HIDETRANS:
+                case EXObject.EVENTMODE.SHOW:
+                case EXObject.EVENTMODE.SHOWTRANS:
+                    layer = target.fore;
+                    break;
+            }
+            if (layer == null)
+            {
+                endFlag = true;
+                return;
+            }
+            main.eventManager.removeEvent("MoveEvent" + layer, "type");
+            type.Add("MoveEvent");
+            type.Add("EXMoveEvent");
+            type.Add("MoveEvent" + layer);
+            setPathInfo();
+            param.setFloatValue("time", out limitTime, 500);
+            float delay = 0;
+            param.setFloatValue("delay", out delay, 0);
+            timer -= delay;
+            param.setFloatValue("accel", out accel, 0);
+            param.setBool("spline", ref spline);
+            if (spline)
+            {
+                moveFunc = new MoveFunc(splineMove);
+                setSpline();
+            }
+            else
+            {
+                moveFunc = new MoveFunc(normalMove);
+            }
+        }
+
+        public virtual void setPathInfo()
+        {
+            path.Add(layer.left);
+            path.Add(layer.top);
+            path.Add(layer.image.opacity);
+            path2.Add((layer as EXLayer).zoomx);
+            path2.Add((layer as EXLayer).zoomy);
+            path2.Add(layer.rotate);
+            string[] ani = param["path"].Split(new char[] { '(', ',', ')' }, System.StringSplitOptions.RemoveEmptyEntries);
+            for (int i = 0; i < ani.Length; i += 6)
+            {
+                path.Add(ANUtility.Calculator(ani[i].Replace("@", string.Empty + layer.left),false));
+                path.Add(ANUtility.Calculator(ani[i + 1].Replace("@", string.Empty + layer.top), false));
+                path.Add(ANUtility.Calculator(ani[i + 2].Replace("@", string.Empty + layer.image.opacity), false));
+                //EX
+                path2.Add(ANUtility.Calculator(ani[i + 3].Replace("@", string.Empty +  (layer as EXLayer).zoomx), false));
+                path2.Add(ANUtility.Calculator(ani[i + 4].Replace("@", string.Empty +  (layer as EXLayer).zoomy), false));
+                path2.Add(ANUtility.Calculator(ani[i + 5].Replace("@", string.Empty + layer.rotate), false));
+            }
+        }
+
+        public override void update(float tick)
+        {
+            if (STATE != target.STATE)
+            {
+                switch (STATE)
+                {
+                    case EXObject.EVENTMODE.ALLTRANS:
+                        STATE = target.STATE;
+                        if (STATE == EXObject.EVENTMODE.HIDE)
+                        {
+                            layer = null;
+                            endFlag = true;//初期レイヤーは非表示で
+                            return;
+                        }
+                        if (STATE == EXObject.EVENTMODE.SHOW)
+                        {
+                            if (layer == target.fore)
+                            {
+                                endFlag = true;//前経過から戻ってきたときには終了。
+                                layer = null;
+                                return;
+                            }
+                            else
+                            {
+                                layer = target.fore;
+                            }
+                        }
+                        break;
+                    case EXObject.EVENTMODE.CHANGE:
+                        if (target.fore != layer)
+                        {
+                            layer = target.fore;
+                            STATE = target.STATE;
+                        }
+                        else
+                        {
+                            layer = null;
+                            endFlag = true; ;
+                            return;
+                        }
+                        break;
+                    case EXObject.EVENTMODE.SHOW:
+                    case EXObject.EVENTMODE.SHOWTRANS:
+                        STATE = target.STATE;
+                        break;
+                    case EXObject.EVENTMODE.HIDE:
+                    case EXObject.EVENTMODE.HIDETRANS:
+                        layer = null;
+                        endFlag = true;
+                        return;
+                }
+            }
+            base.update(tick);
+        }
+
+        public override void normalMove(float timer)
+        {
+            base.normalMove(timer);
+            setEXParam(timer);
+        }
+
+        public override void splineMove(float timer)
+        {
+            base.splineMove(timer);
+            setEXParam(timer);
+        }
+
+        public void setEXParam(float timer)
+        {
+            int pnt = (int)(timer / limitTime) * 3;
+            float tim = timer % limitTime / limitTime;
+            List<double> tl = path2;
+            double x = tl[pnt]; ;
+            double xx = tl[pnt + 1];
+            double o = tl[pnt + 2];
+            double x2 = tl[pnt + 3]; ;
+            double xx2 = tl[pnt + 4];
+            double o2 = tl[pnt + 5];
+            double rx = (x2 - x) * tim + x;
+            double ry = (xx2 - xx) * tim + xx;
+            double rz = (o2 - o) * tim + o;
+            ANImagerParam param;
+            if (!ANUtility.texNull(layer.image.mainTex))
+            {
+                param = layer.image.mainParam;
+                param.setNaitiveSize();
+                layer.mainTexSizeToLayerSize();
+            }
+            else
+            {
+                param = layer.image.fadeParam;
+                param.setNaitiveSize();
+                layer.fadeTexSizeToLayerSize();
+            }
+
+            Vector2 scale = new Vector2((((float)rx) / 100) * param.width, (((float)ry) / 100) * param.height);
+            layer.changeScale(scale.x, scale.y);
+            param.setImageSize(scale);
+            layer.rotate = (float)rz;
+        }
+
+        public override void end()
+        {
+            if (layer != null)
+            {
+                layer.left = (float)path[pointCount * 3];
+                layer.top = (float)path[pointCount * 3 + 1];
+                layer.image.opacity = (float)path[pointCount * 3 + 2];
+                //EX
+                float x = (layer as EXLayer).zoomx = (float)(path2[pointCount * 3]);
+                float xx = (layer as EXLayer).zoomy = (float)(path2[pointCount * 3 + 1]);
+                ANImagerParam param;
+                if (!ANUtility.texNull(layer.image.mainTex))
+                {
+                    param = layer.image.mainParam;
+                    param.setNaitiveSize();
+                    layer.mainTexSizeToLayerSize();
+                }
+                else
+                {
+                    param = layer.image.fadeParam;
+                    param.setNaitiveSize();
+                    layer.fadeTexSizeToLayerSize();
+                }
+
+                Vector2 scale = new Vector2(x / 100 * param.width, xx / 100 * param.height);
+                layer.changeScale(scale.x, scale.y);
+                param.setImageSize(scale);
+                layer.rotate = (float)path2[pointCount * 3 + 2];
+                layers.setActionResult(layer as EXLayer);
+            }
+        }
+
+        public override bool endCheck(float tick)
+        {
+            return tick + timer > limitTime * (pointCount);
+        }
+
+        public override void store(List<string> rl, StoreData dic)
+        {
+            standardStore(rl, dic);
+            dic["param"] = LitJson.JsonMapper.ToJson(param);
+            if (active)
+            {
+                dic["STATE"] = STATE.ToString();
+                dic["fore"] = (target.fore == layer);
+                dic["path"] = LitJson.JsonMapper.ToJson(path);
+                dic["path2"] = LitJson.JsonMapper.ToJson(path2);
+                dic["moveTimer"] = (double)moveTimer;
+                dic["accel"] = (double)accel;
+                dic["spline"] = spline;
+                if (spline)
+                {
+                    dic["zx"] = LitJson.JsonMapper.ToJson(zx);
+                    dic["zy"] = LitJson.JsonMapper.ToJson(zy);
+                }
+            }
+        }
+
+        public override void restore(StoreData dic)
+        {
+            standardRestore(dic);
+            layers = main.layers as EXLayerManager;
+            param = ANUtility.getJsonTAGData(dic.getString("param"));
+            if (active)
+            {
+                target = layers.GetObject(param);
+                STATE = (EXObject.EVENTMODE)System.Enum.Parse(typeof(EXObject.EVENTMODE), dic.getString("STATE"));
+                if (dic.getBool("fore"))
+                {
+                    layer = target.fore;
+                }
+                else
+                {
+                    layer = target.back;
+                }
+                path = LitJson.JsonMapper.ToObject<List<double>>(dic.getString("path"));
+                path2 = LitJson.JsonMapper.ToObject<List<double>>(dic.getString("path2"));
+                moveTimer = dic.getFloat("moveTimer");
+                accel = dic.getFloat("accel");
+                spline = dic.getBool("spline");
+                if (spline)
+                {					
+                    moveFunc = new MoveFunc(splineMove);
+                    zx = LitJson.JsonMapper.ToObject<Dictionary<string,double>>( dic.getString("zx"));
+                    zy = LitJson.JsonMapper.ToObject<Dictionary<string,double>>( dic.getString("zy"));
+                }
+                else
+                {
+                    moveFunc = new MoveFunc(normalMove);
+                }
+            }
+        }
+    }
+}

@@ -249,7 +249,7 @@ public class FlashEvent : ANEvent
         flashTimer += tick * 2;
         if(flashTimer < flashLimit)
         {
-            layer.image.opacity = flashTimer / flashLimit;
+            layer.image.opacity = flashTimer / flashLimit * 255;
         }else if(flashTimer < flashLimit * 2){
             layer.image.opacity = (1-(flashTimer - flashLimit)/flashLimit)*255;
         }else{
@@ -443,7 +443,7 @@ public class ANTrans : ANEvent
         {
             int num = int.Parse(elm["layer"]);
             fore = layers.fore[num];
-            back = layers.fore[num];
+            back = layers.back[num];
             useBack = !fore.checkOnlyTrans(back);
             if (useBack)
             {

@@ -126,7 +126,7 @@ namespace ANovel
             }
             else
             {
-                GetComponent<AudioSource>().Stop();
+                audioSource.Stop();
                 STATE = MODE.STOP;
             }
         }

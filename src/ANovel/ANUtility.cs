@@ -28,12 +28,23 @@ namespace ANovel
 		static Dictionary<string,int> stage4Dict;
 		static Dictionary<string,int> stage5Dict;
 		static Dictionary<string,int> metDict;
+		//変数
+		public static Dictionary<string,float> variables = new Dictionary<string,float>();
+		//Math.max(1,2)のようにANUtility.Mathのメソッドを呼ぶ
 		public static float getMethodValue(string data)
 		{
-			return 0;
+			int open = data.IndexOf("(");
+			string name = data.Substring(data.LastIndexOf(".", open) + 1, open - data.LastIndexOf(".", open) - 1);
+			List<object> args = new List<object>();
+			foreach(string arg in data.Substring(open + 1, data.LastIndexOf(")") - open - 1).Split(','))
+			{
+				if(arg != string.Empty)args.Add(Calculator(arg, true));
+			}
+			return (float)typeof(Math).GetMethod(name).Invoke(null, args.ToArray());
 		}
 		public static void setVariable(string data, float value)
 		{
+			variables[data] = value;
 		}
 		public static float getVariable(string data)
 		{
@@ -44,6 +55,8 @@ namespace ANovel
 				if(resultBool)return 1;
 				else return 0;
 			}
+			float value;
+			if(variables.TryGetValue(data, out value))return value;
 			return 0;
 		}
 		public static float Calculator(string data, bool entity=false)
@@ -340,7 +353,7 @@ namespace ANovel
 					}
 				}
 			}
-			for(int i=min; i<max; i++)
+			for(int i=max-1; i>=min; i--)
 			{
 				if(data[i].Substring(0,3) == "OPE")
 				{
@@ -359,7 +372,7 @@ namespace ANovel
 					}
 				}
 			}
-			for(int i=min; i<max; i++)
+			for(int i=max-1; i>=min; i--)
 			{
 				if(data[i].Substring(0,3) == "OPE")
 				{

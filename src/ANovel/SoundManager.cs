@@ -79,7 +79,7 @@ namespace ANovel{
 			if(STATE != MODE.STOP && STATE != MODE.STAND){
 				dic["playFile"] = playFile;
 				rl.Add(playFile);
-				dic["timeSamples"] = GetComponent<AudioSource>().timeSamples;
+				dic["timeSamples"] = audioSource.timeSamples;
 				dic["loop"] = loop;
 				dic["flags"] = LitJson.JsonMapper.ToJson(flags);
 			}

@@ -80,7 +80,7 @@ namespace ANovel.EX
                     {
                     case EXObject.EVENTMODE.ALLTRANS:
                          STATE = target.STATE;
-                         if (STATE == EXObject.EVENTMODE.SAME)
+                         if (STATE == EXObject.EVENTMODE.HIDE)
                          {
                               layer = null;
                               endFlag = true;//状態が元通りになったのでアクション終了

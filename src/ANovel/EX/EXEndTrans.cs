@@ -153,11 +153,11 @@ namespace ANovel.EX
                 {
                     layers.stage.STATE = EXObject.EVENTMODE.SHOW;
                     layers.stage.craetLayer(false).copyLayer(layers.stage.back);
-                    layers.stage.deleteForeLayer();
+                    layers.stage.deleteBackLayer();
                 }
                 else
                 {
-                    layers.stage.deleteForeLayer();
+                    layers.stage.deleteBackLayer();
                 }
             }
             else

@@ -40,6 +40,7 @@ namespace ANovel.EX
 		}
 		public static void LayerMoveModule(EXLayer target,ActionSequense info,Dictionary<string,object> elm,string accel)
 		{
+			elm["accel"] = accel;
 			if(elm.ContainsKey("x"))
 			{
 				elm["value"] = elm["x"];

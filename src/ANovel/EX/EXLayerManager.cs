@@ -185,6 +185,7 @@ namespace ANovel.EX
             if (!image.ContainsKey(name))
             {
                 image[name] = EXImage.craetImage(this, name);
+                ANovelController.tagEvent[name] = ANovelController.tagEvent["layer"];
             }
             return image[name];
         }

@@ -249,7 +249,16 @@ namespace UnityEngine
                 }
             }
             RectTransform rt = go.transform as RectTransform;
-            Vector2 pos = rt != null ? rt.anchoredPosition : Vector2.zero;
+            // The position on screen: the anchored positions of the object and its parents added up.
+            Vector2 pos = Vector2.zero;
+            for (Transform t = go.transform; t != null; t = t.parent)
+            {
+                RectTransform r = t as RectTransform;
+                if (r != null)
+                {
+                    pos += r.anchoredPosition;
+                }
+            }
             Vector2 size = rt != null ? rt.sizeDelta : Vector2.zero;
             StringBuilder sb = new StringBuilder();
             sb.Append(" tex=").Append(textures.Count == 0 ? "-" : string.Join(",", textures))

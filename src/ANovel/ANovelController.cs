@@ -87,23 +87,30 @@ namespace ANovel
             sound = camera.AddComponent<SoundManager>();
             sound.creatSoundBuffer( seCount );
 
-            LayerManager lm = new GameObject( "Layers" ).AddComponent<LayerManager>();
-            SubLayerManager sub = new GameObject( "SubLayers" ).AddComponent<SubLayerManager>();
+            LayerManager lm = creatRoot( "Layers" ).AddComponent<LayerManager>();
+            SubLayerManager sub = creatRoot( "SubLayers" ).AddComponent<SubLayerManager>();
             lm.sublayer = sub;
             layers = lm;
             subLayers = sub;
-            syslayers = new GameObject( "SysLayers" ).AddComponent<SysLayerManager>();
+            syslayers = creatRoot( "SysLayers" ).AddComponent<SysLayerManager>();
             current = syslayers.messages[0];
 
             menu = gameObject.AddComponent<MenuManager>();
             creatSplash();
         }
 
+        //画面全体の大きさのUIオブジェクト
+        static GameObject creatRoot( string name )
+        {
+            GameObject obj = new GameObject( name );
+            obj.AddComponent<RectTransform>().sizeDelta = new Vector2( ANSystemConfig.scWidth, ANSystemConfig.scHeight );
+            return obj;
+        }
+
         //スプラッシュ画面
         void creatSplash()
         {
-            GameObject obj = new GameObject( "Splash" );
-            obj.AddComponent<RectTransform>().sizeDelta = new Vector2( ANSystemConfig.scWidth, ANSystemConfig.scHeight );
+            GameObject obj = creatRoot( "Splash" );
             ANSplash splash = obj.AddComponent<ANSplash>();
             splash.image = obj.AddComponent<RawImage>();
             splash.tex = new Texture2D[ splashTexture.Length ];

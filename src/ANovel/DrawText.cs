@@ -4,6 +4,7 @@ namespace ANovel
 {
     /// <summary>
     /// テキストを現在のメッセージレイヤーに一文字ずつ書くイベント
+    /// 文字の位置は追加した時に決まり(後のbackchar等はその次の文字から効く)、時間で順に表示する
     /// 実行中のものがあればそちらに追加する、endFlagで残りを一度に書く
     /// </summary>
     public class DrawText : ANEvent
@@ -12,7 +13,8 @@ namespace ANovel
         //一文字の表示時間(ms)
         public static float charTime = 30;
 
-        string text = string.Empty;
+        //位置を決めた文字 行,桁,文字
+        List<int[]> chars = new List<int[]>();
         int drawn;
         MessageLayer layer;
 
@@ -37,7 +39,18 @@ namespace ANovel
 
         public void addText( string add )
         {
-            text += add;
+            foreach ( char c in add )
+            {
+                if ( c == '\n' )
+                {
+                    layer.newLine();
+                }
+                else
+                {
+                    int[] pos = layer.locate( c );
+                    chars.Add( new int[] { pos[0], pos[1], c } );
+                }
+            }
             string[] lines = add.Split( '\n' );
             for ( int i = 0; i < lines.Length; i++ )
             {
@@ -52,11 +65,11 @@ namespace ANovel
         public override void update( float tick )
         {
             timer += tick;
-            while ( drawn < text.Length && drawn * charTime <= timer )
+            while ( drawn < chars.Count && drawn * charTime <= timer )
             {
                 drawNext();
             }
-            endFlag = drawn >= text.Length;
+            endFlag = drawn >= chars.Count;
         }
 
         public override bool endCheck( float tick )
@@ -66,7 +79,7 @@ namespace ANovel
 
         public override void end()
         {
-            while ( drawn < text.Length )
+            while ( drawn < chars.Count )
             {
                 drawNext();
             }
@@ -74,21 +87,14 @@ namespace ANovel
 
         void drawNext()
         {
-            char c = text[ drawn++ ];
-            if ( c == '\n' )
-            {
-                layer.newLine();
-            }
-            else
-            {
-                layer.drawChar( c );
-            }
+            int[] c = chars[ drawn++ ];
+            layer.putChar( c[0], c[1], (char)c[2] );
         }
 
         public override void store( List<string> rl, StoreData dic )
         {
             standardStore( rl, dic );
-            dic["text"] = text;
+            dic["chars"] = LitJson.JsonMapper.ToJson( chars );
             dic["drawn"] = drawn;
             dic["layer"] = main.syslayers.messages.IndexOf( layer );
         }
@@ -96,7 +102,7 @@ namespace ANovel
         public override void restore( StoreData dic )
         {
             standardRestore( dic );
-            text = dic.getString( "text" );
+            chars = LitJson.JsonMapper.ToObject<List<int[]>>( dic.getString( "chars" ) );
             drawn = dic.getInt( "drawn" );
             layer = main.syslayers.messages[ dic.getInt( "layer" ) ];
         }

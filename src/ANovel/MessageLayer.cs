@@ -55,9 +55,10 @@ namespace ANovel
         }
 
         /// <summary>
-        /// 一文字書く、右端で折り返す(禁則: 行頭禁則文字はぶら下げ、行末禁則文字は次の行へ)
+        /// 一文字分の位置(行,桁)を決めてdrawPosXを進める
+        /// 右端で折り返す(禁則: 行頭禁則文字はぶら下げ、行末禁則文字は次の行へ)
         /// </summary>
-        public void drawChar( char c )
+        public int[] locate( char c )
         {
             float step = font.height + pitch;
             float right = width - margin.z;
@@ -74,9 +75,17 @@ namespace ANovel
             {
                 newLine();
             }
+            int[] pos = { (int)Mathf.Round( ( drawPosY - margin.y ) / ( font.height + defaultLineSpacing ) ),
+                          (int)Mathf.Round( ( drawPosX - margin.x ) / step ) };
+            drawPosX += step;
+            return pos;
+        }
 
-            int row = (int)Mathf.Round( ( drawPosY - margin.y ) / ( font.height + defaultLineSpacing ) );
-            int col = (int)Mathf.Round( ( drawPosX - margin.x ) / step );
+        /// <summary>
+        /// 決めた位置に文字を書く、同じ位置の文字は上書きされる
+        /// </summary>
+        public void putChar( int row, int col, char c )
+        {
             while ( lines.Count <= row )
             {
                 lines.Add( string.Empty );
@@ -84,7 +93,12 @@ namespace ANovel
             string line = lines[row].PadRight( col + 1 );
             lines[row] = line.Substring( 0, col ) + c + line.Substring( col + 1 );
             text.text = string.Join( "\n", lines.ToArray() );
-            drawPosX += step;
+        }
+
+        public void drawChar( char c )
+        {
+            int[] pos = locate( c );
+            putChar( pos[0], pos[1], c );
         }
 
         public override void store( List<string> rl, StoreData dic )

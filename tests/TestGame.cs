@@ -119,6 +119,8 @@ public class TestGame
         ANSystemConfig.maxSize = 100;
         ANSystemConfig.EditerNoDecryptResource = true;
         ANSystemConfig.mute = false;
+        ANSystemConfig.bgmVolume = 1;
+        ANSystemConfig.seVolume = 1;
         ANResourceLoaderManager.clearResourceLoader();
         ANResourceLoaderManager.current = null;
         ANStorage.useResouse.Clear();

@@ -41,6 +41,7 @@ namespace ANovel
             mainTex = null;
             fadeTex = null;
             ruleTex = null;
+            trans = 0;
         }
 
         public Texture2D mainTex

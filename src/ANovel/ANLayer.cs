@@ -23,8 +23,14 @@ namespace ANovel
             set
             {
                 visible_t = value;
-                image.visible = value;
+                showImage();
             }
+        }
+
+        //表示の反映
+        protected virtual void showImage()
+        {
+            image.visible = visible_t;
         }
 
         /// <summary>
@@ -37,6 +43,8 @@ namespace ANovel
             obj.transform.SetParent( parent.transform );
             T layer = obj.AddComponent<T>();
             layer.back = back;
+            //裏画面ならトランジションまで隠れる
+            layer.visible = layer.visible;
             return layer;
         }
 
@@ -58,8 +66,7 @@ namespace ANovel
     public class GraphicLayer : ANLayer
     {
         public float rotate;
-        //トランジション中
-        public bool trans;
+        bool trans_t;
         //テクスチャをレイヤーサイズに合わせる
         public bool texSizeEqualLayerSize;
         //裏画面のレイヤー
@@ -74,6 +81,24 @@ namespace ANovel
 
         public GraphicLayer()
         {
+        }
+
+        /// <summary>
+        /// トランジション中、裏画面のレイヤーはこの間だけ表示される
+        /// </summary>
+        public bool trans
+        {
+            get { return trans_t; }
+            set
+            {
+                trans_t = value;
+                showImage();
+            }
+        }
+
+        protected override void showImage()
+        {
+            image.visible = visible && ( !back || trans_t );
         }
 
         public virtual void Awake()

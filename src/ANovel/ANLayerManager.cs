@@ -50,6 +50,7 @@ namespace ANovel
 
     /// <summary>
     /// 画面全体のトランジション用、次の画面のレイヤーを一時的に持つ
+    /// コピーの間だけ表示される
     /// </summary>
     public class SubLayerManager : ANLayerManager
     {
@@ -66,9 +67,11 @@ namespace ANovel
             gameObject.SetActive( false );
         }
 
+        /// <summary>
+        /// tempMainLayerの順に並べる
+        /// </summary>
         public override void indexChange()
         {
-            copyLayer.transform.SetAsLastSibling();
             foreach ( GraphicLayer layer in tempMainLayer )
             {
                 layer.transform.SetAsLastSibling();
@@ -76,24 +79,21 @@ namespace ANovel
         }
 
         /// <summary>
-        /// ここに作った一時レイヤーを削除する
+        /// 一時レイヤーを削除する
         /// </summary>
         public void deleteTempLayers()
         {
             foreach ( GraphicLayer layer in tempMainLayer )
             {
-                if ( layer.transform.parent == transform )
-                {
-                    GameObject.Destroy( layer.gameObject );
-                }
+                GameObject.Destroy( layer.gameObject );
             }
             tempMainLayer.Clear();
         }
     }
 
     /// <summary>
-    /// 次の画面をコピーして今の画面の上に重ねる
-    /// transが0から1で次の画面が現れる、ルール画像があればvagueの幅でその順に
+    /// 次の画面(SubLayers)をコピーして今の画面の上に重ねる
+    /// transが0から1で次の画面が現れる、ルール画像があればその暗い所から、vagueはその境目のぼかし幅
     /// </summary>
     public class MainCopyLayer : MonoBehaviour
     {
@@ -140,6 +140,7 @@ namespace ANovel
             main.targetTexture = new RenderTexture( ANSystemConfig.scWidth, ANSystemConfig.scHeight, 24 );
             image.texture = main.targetTexture;
             trans = 0;
+            vague = 64;
             sublayer.gameObject.SetActive( true );
         }
 
@@ -148,6 +149,7 @@ namespace ANovel
             main.targetTexture = null;
             image.texture = null;
             ruleTex = null;
+            trans = 0;
             sublayer.gameObject.SetActive( false );
         }
     }

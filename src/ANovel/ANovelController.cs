@@ -283,7 +283,7 @@ namespace ANovel
         void runScript()
         {
             string[] lines = ANParser.data[file];
-            while ( !eventManager.waiting && !pageWait && !loading && textIndex < lines.Length )
+            while ( !eventManager.waiting && !pageWait && !loading && textIndex < lines.Length && preloaded() )
             {
                 if ( line == null )
                 {
@@ -304,6 +304,13 @@ namespace ANovel
                     nextLine();
                 }
             }
+        }
+
+        //ストリーミングではその行のリソースを先読みするまで進まない
+        bool preloaded()
+        {
+            ANResourceLoaderManager.ResourceLoader l = ANResourceLoaderManager.load;
+            return ANDownloader.StreamingPathData == null || l != null && ( l.fileName != file || l.complete || l.loadIndex > textIndex );
         }
 
         void runTag( TAGData elm )

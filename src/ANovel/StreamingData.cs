@@ -73,7 +73,8 @@ namespace ANovel
                 }
                 else if ( id == "data" )
                 {
-                    int samples = length / 2 / channels;
+                    //途中で切れたデータはあるだけ使う
+                    int samples = Math.Min( length, original.Length - pos - 8 ) / 2 / channels;
                     float[] data = new float[ samples * channels ];
                     for ( int i = 0; i < data.Length; i++ )
                     {

@@ -47,7 +47,7 @@ namespace ANovel.EX
             this.zoomy = stage.zoomy;
 
             ANImagerParam param;
-            if (this.back)
+            if (!ANUtility.texNull(this.image.mainTex))
             {
                 param = this.image.mainParam;
                 param.setNaitiveSize();

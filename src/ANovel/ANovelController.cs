@@ -288,6 +288,11 @@ namespace ANovel
                 if ( line == null )
                 {
                     line = ANParser.parserLine( lines[textIndex] );
+                    //行の途中から始める時はそこまでのテキストも数える
+                    for ( int i = 0; i < tagIndex; i++ )
+                    {
+                        lineText |= line[i]["tag"] == "text";
+                    }
                 }
                 if ( tagIndex < line.Length )
                 {

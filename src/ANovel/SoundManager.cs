@@ -102,7 +102,7 @@ namespace ANovel{
 					flags = LitJson.JsonMapper.ToObject<int[]>((string)dic["flags"]);
 					// A paused channel is started, paused at once and then moved to its saved
 					// sample position.
-					if(STATE == MODE.PAUSE){
+					if((string)dic["STATE"] == MODE.PAUSE.ToString()){
 						pause();
 						audioSource.timeSamples = (int)dic["timeSamples"];
 					}

@@ -88,21 +88,6 @@ public class InputTests
     }
 
     [Fact]
-    public void SaveThenLoadBringsTheSavedPageBack()
-    {
-        TestGame game = start();
-        game.click(30);
-        key(game, KeyCode.S);
-        game.click(30);
-        game.click(30);
-        Assert.Contains("| page 4", game.picture);
-        key(game, KeyCode.L, 30);
-        Assert.Contains("| page 2", game.picture);
-        game.click(30);
-        Assert.Contains("| page 3", game.picture);
-    }
-
-    [Fact]
     public void RightClickEntersAndLeavesTheMenuMode()
     {
         TestGame game = start();

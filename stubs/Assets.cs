@@ -194,15 +194,5 @@ namespace UnityEngine
         {
             get { return data.Length; }
         }
-
-        public string text
-        {
-            get { return TextAsset.Decode(data); }
-        }
-
-        public bool isDone
-        {
-            get { return true; }
-        }
     }
 }

@@ -80,11 +80,6 @@ namespace UnityEngine
             set { currentVolume = Math.Max(0f, Math.Min(1f, value)); }
         }
 
-        public float time
-        {
-            get { return currentClip != null && currentClip.frequency > 0 ? (float)timeSamples / currentClip.frequency : 0f; }
-        }
-
         // Plays on from timeSamples as it is.
         public void Play()
         {

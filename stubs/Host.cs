@@ -21,7 +21,6 @@ namespace UnityEngine
         public static void Frame()
         {
             Time.deltaTime = 1f / frameRate;
-            Time.time += Time.deltaTime;
             Time.frameCount++;
             Input.BeginFrame();
 
@@ -79,7 +78,7 @@ namespace UnityEngine
             Input.EndFrame();
         }
 
-        // Destroys every object at once (no OnDestroy) and clears all state but the settings.
+        // Destroys every object at once and clears all state but the settings.
         public static void Reset()
         {
             foreach (GameObject go in roots)
@@ -96,7 +95,6 @@ namespace UnityEngine
             pending.Clear();
             Input.Clear();
             Time.deltaTime = 1f / frameRate;
-            Time.time = 0f;
             Time.frameCount = 0;
         }
 

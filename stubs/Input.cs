@@ -7,8 +7,6 @@ namespace UnityEngine
     {
         public static float deltaTime { get; internal set; } = 1f / 60f;
 
-        public static float time { get; internal set; }
-
         public static int frameCount { get; internal set; }
     }
 
@@ -33,11 +31,6 @@ namespace UnityEngine
         }
 
         public static bool GetMouseButtonDown(int button)
-        {
-            return buttons.Contains(button);
-        }
-
-        public static bool GetMouseButton(int button)
         {
             return buttons.Contains(button);
         }
@@ -132,9 +125,7 @@ namespace UnityEngine
     // Plain fields so the host can build touches.
     public struct Touch
     {
-        public int fingerId;
         public TouchPhase phase;
-        public Vector2 position;
         public Vector2 deltaPosition;
         public float deltaTime;
     }
@@ -148,23 +139,16 @@ namespace UnityEngine
         Canceled
     }
 
+    // The keys the reader uses, with Unity's values.
     public enum KeyCode
     {
-        None = 0,
-        Backspace = 8,
-        Tab = 9,
-        Return = 13,
-        Escape = 27,
-        Space = 32,
-        Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-        A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-        UpArrow = 273,
-        DownArrow = 274,
-        RightArrow = 275,
-        LeftArrow = 276,
+        A = 97,
+        C = 99,
+        F = 102,
+        H = 104,
+        L = 108,
+        S = 115,
         RightShift = 303,
-        LeftShift = 304,
-        RightControl = 305,
-        LeftControl = 306
+        LeftShift = 304
     }
 }

@@ -13,9 +13,8 @@ namespace UnityEngine
         internal const int StartMessage = 1;
         internal const int UpdateMessage = 2;
         internal const int LateUpdateMessage = 3;
-        internal const int OnDestroyMessage = 4;
 
-        private static readonly string[] messageNames = { "Awake", "Start", "Update", "LateUpdate", "OnDestroy" };
+        private static readonly string[] messageNames = { "Awake", "Start", "Update", "LateUpdate" };
         private static readonly Dictionary<Type, MethodInfo[]> messageCache = new Dictionary<Type, MethodInfo[]>();
 
         internal bool started;
@@ -35,17 +34,6 @@ namespace UnityEngine
             return c;
         }
 
-        public void StopAllCoroutines()
-        {
-            foreach (Coroutine c in Host.coroutines)
-            {
-                if (ReferenceEquals(c.owner, this))
-                {
-                    c.stopped = true;
-                }
-            }
-        }
-
         // Calls a message if the class (or a base class) declares it, whatever its access.
         internal void RunMessage(int message)
         {
@@ -54,20 +42,13 @@ namespace UnityEngine
             {
                 return;
             }
-            object result = null;
             try
             {
-                result = method.Invoke(this, null);
+                method.Invoke(this, null);
             }
             catch (TargetInvocationException e)
             {
                 ExceptionDispatchInfo.Capture(e.InnerException).Throw();
-            }
-            // As in Unity, a Start that returns IEnumerator runs as a coroutine.
-            IEnumerator routine = result as IEnumerator;
-            if (routine != null)
-            {
-                StartCoroutine(routine);
             }
         }
 

@@ -79,10 +79,6 @@ namespace UnityEngine
         private Transform currentTransform;
         private bool active = true;
 
-        public GameObject() : this("New Game Object")
-        {
-        }
-
         public GameObject(string name)
         {
             this.name = name;
@@ -97,12 +93,12 @@ namespace UnityEngine
             get { return currentTransform; }
         }
 
-        public bool activeSelf
+        internal bool activeSelf
         {
             get { return active; }
         }
 
-        public bool activeInHierarchy
+        internal bool activeInHierarchy
         {
             get { return active && (parentObject == null || parentObject.activeInHierarchy); }
         }
@@ -117,7 +113,7 @@ namespace UnityEngine
             return (T)AddComponent(typeof(T));
         }
 
-        public Component AddComponent(Type type)
+        private Component AddComponent(Type type)
         {
             if (type == null)
             {
@@ -162,7 +158,6 @@ namespace UnityEngine
             rt = new RectTransform();
             rt.owner = this;
             rt.localEulerAngles = currentTransform.localEulerAngles;
-            rt.localScale = currentTransform.localScale;
             components[components.IndexOf(currentTransform)] = rt;
             currentTransform.destroyed = true;
             currentTransform = rt;
@@ -279,23 +274,12 @@ namespace UnityEngine
             {
                 return;
             }
-            try
+            destroyed = true;
+            if (owner != null)
             {
-                MonoBehaviour behaviour = this as MonoBehaviour;
-                if (behaviour != null)
-                {
-                    behaviour.RunMessage(MonoBehaviour.OnDestroyMessage);
-                }
+                owner.components.Remove(this);
             }
-            finally
-            {
-                destroyed = true;
-                if (owner != null)
-                {
-                    owner.components.Remove(this);
-                }
-                Host.components.Remove(this);
-            }
+            Host.components.Remove(this);
         }
     }
 

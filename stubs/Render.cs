@@ -48,19 +48,6 @@ namespace UnityEngine
             }
         }
 
-        // Outside the texture the nearest edge pixel is read.
-        public Color GetPixel(int x, int y)
-        {
-            CheckReadable();
-            if (pixels.Length == 0)
-            {
-                return new Color(0f, 0f, 0f, 0f);
-            }
-            x = Math.Max(0, Math.Min(x, texWidth - 1));
-            y = Math.Max(0, Math.Min(y, texHeight - 1));
-            return pixels[y * texWidth + x];
-        }
-
         // Reads the size of the PNG; the pixels are not decoded.
         public bool LoadImage(byte[] data)
         {
@@ -144,31 +131,14 @@ namespace UnityEngine
     {
         internal readonly PropertyList<Texture> textures = new PropertyList<Texture>();
         internal readonly PropertyList<float> floats = new PropertyList<float>();
-        internal readonly PropertyList<Color> colors = new PropertyList<Color>();
 
         public Material(Shader shader)
         {
             this.shader = shader;
-            colors.Set("_Color", Color.white);
-        }
-
-        public Material(Material source)
-        {
-            name = source.name;
-            shader = source.shader;
-            textures.CopyFrom(source.textures);
-            floats.CopyFrom(source.floats);
-            colors.CopyFrom(source.colors);
         }
 
         // Changing the shader keeps the properties.
         public Shader shader { get; set; }
-
-        public Color color
-        {
-            get { return GetColor("_Color"); }
-            set { SetColor("_Color", value); }
-        }
 
         public void SetTexture(string name, Texture value)
         {
@@ -188,16 +158,6 @@ namespace UnityEngine
         public float GetFloat(string name)
         {
             return floats.Get(name);
-        }
-
-        public void SetColor(string name, Color value)
-        {
-            colors.Set(name, value);
-        }
-
-        public Color GetColor(string name)
-        {
-            return colors.Get(name);
         }
     }
 
@@ -221,14 +181,6 @@ namespace UnityEngine
             T value;
             values.TryGetValue(name, out value);
             return value;
-        }
-
-        internal void CopyFrom(PropertyList<T> other)
-        {
-            foreach (string name in other.names)
-            {
-                Set(name, other.Get(name));
-            }
         }
     }
 

@@ -6,8 +6,6 @@ namespace UnityEngine
     {
         public Vector3 localEulerAngles { get; set; }
 
-        public Vector3 localScale { get; set; } = Vector3.one;
-
         public Transform parent
         {
             get
@@ -21,21 +19,6 @@ namespace UnityEngine
         public void SetParent(Transform p)
         {
             gameObject.SetParentObject(p == null ? null : p.gameObject);
-        }
-
-        public int childCount
-        {
-            get { return gameObject.children.Count; }
-        }
-
-        public Transform GetChild(int index)
-        {
-            return gameObject.children[index].transform;
-        }
-
-        public int GetSiblingIndex()
-        {
-            return gameObject.SiblingList.IndexOf(gameObject);
         }
 
         public void SetAsLastSibling()

@@ -22,8 +22,6 @@ namespace UnityEngine.UI
             get { return value; }
             set { this.value = value ?? ""; }
         }
-
-        public int fontSize { get; set; } = 14;
     }
 
     public class Mask : Behaviour

@@ -71,7 +71,6 @@ class Program
                     Touch[] touches = new Touch[int.Parse(w[1])];
                     for (int i = 0; i < touches.Length; i++)
                     {
-                        touches[i].fingerId = i;
                         touches[i].deltaTime = 1f / Host.frameRate;
                         touches[i].phase = w.Length > 3 ? TouchPhase.Moved : TouchPhase.Stationary;
                         touches[i].deltaPosition = w.Length > 3 ? new Vector2(number(w[2]), number(w[3])) : Vector2.zero;

@@ -124,9 +124,6 @@ namespace ANovel
             mainTex = im.mainTex;
             fadeTex = im.fadeTex;
             ruleTex = im.ruleTex;
-            mainParam.copyParam( im.mainParam );
-            fadeParam.copyParam( im.fadeParam );
-            ruleParam.copyParam( im.ruleParam );
             copyValue( im );
         }
 
@@ -135,6 +132,9 @@ namespace ANovel
         /// </summary>
         public void copyValue( ANImageMaterial im )
         {
+            mainParam.copyParam( im.mainParam );
+            fadeParam.copyParam( im.fadeParam );
+            ruleParam.copyParam( im.ruleParam );
             mat.shader = im.mat.shader;
             color = im.color;
             opacity = im.opacity;

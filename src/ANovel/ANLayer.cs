@@ -165,9 +165,6 @@ namespace ANovel
             texSizeEqualLayerSize = src.texSizeEqualLayerSize;
             visible = src.visible;
             image.copyValue( src.image );
-            image.mainParam.copyParam( src.image.mainParam );
-            image.fadeParam.copyParam( src.image.fadeParam );
-            image.ruleParam.copyParam( src.image.ruleParam );
         }
 
         /// <summary>

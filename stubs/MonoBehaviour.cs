@@ -18,6 +18,7 @@ namespace UnityEngine
         private static readonly Dictionary<Type, MethodInfo[]> messageCache = new Dictionary<Type, MethodInfo[]>();
 
         internal bool started;
+        internal bool awoken;
 
         public Coroutine StartCoroutine(IEnumerator routine)
         {
@@ -32,6 +33,15 @@ namespace UnityEngine
                 Host.coroutines.Add(c);
             }
             return c;
+        }
+
+        internal void Wake()
+        {
+            if (!awoken && !destroyed && gameObject.activeInHierarchy)
+            {
+                awoken = true;
+                RunMessage(AwakeMessage);
+            }
         }
 
         // Calls a message if the class (or a base class) declares it, whatever its access.

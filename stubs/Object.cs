@@ -106,6 +106,24 @@ namespace UnityEngine
         public void SetActive(bool value)
         {
             active = value;
+            Wake();
+        }
+
+        // As in Unity: behaviours get Awake once their object is active in the hierarchy.
+        internal void Wake()
+        {
+            foreach (Component c in components.ToArray())
+            {
+                MonoBehaviour behaviour = c as MonoBehaviour;
+                if (behaviour != null)
+                {
+                    behaviour.Wake();
+                }
+            }
+            foreach (GameObject child in children.ToArray())
+            {
+                child.Wake();
+            }
         }
 
         public T AddComponent<T>() where T : Component
@@ -142,7 +160,7 @@ namespace UnityEngine
             MonoBehaviour behaviour = c as MonoBehaviour;
             if (behaviour != null)
             {
-                behaviour.RunMessage(MonoBehaviour.AwakeMessage);
+                behaviour.Wake();
             }
             return c;
         }
@@ -207,6 +225,7 @@ namespace UnityEngine
             SiblingList.Remove(this);
             parentObject = parent;
             SiblingList.Add(this);
+            Wake();
         }
 
         internal override void DestroyNow()

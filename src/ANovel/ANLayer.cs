@@ -40,8 +40,9 @@ namespace ANovel
         {
             GameObject obj = new GameObject( name );
             obj.AddComponent<RectTransform>();
-            obj.transform.SetParent( parent.transform );
+            //親(SubLayers)が非表示でもAwakeを済ませてから入れる
             T layer = obj.AddComponent<T>();
+            obj.transform.SetParent( parent.transform );
             layer.back = back;
             //裏画面ならトランジションまで隠れる
             layer.visible = layer.visible;

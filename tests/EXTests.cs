@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using ANovel;
@@ -60,8 +61,11 @@ public class EXTests
     [Fact]
     public void CharacterShowsChangesFaceMovesChangesLevelAndHides()
     {
-        TestGame game = new TestGame().start("[room time=0]\n[newlay name=sign file=img_sign level=1]\n[layer name=sign time=0]\n[char name=aoi sync]\np1\n" +
-            "[aoi smile]\np2\n[char name=aoi xpos=-300 trans=fade]\np3\n[char name=aoi level=2]\np4\n[aoi hide]\np5\n[char name=aoi time=0]\np6\n[char name=aoi hide time=0]\np7\n");
+        TestGame game = new TestGame();
+        game.write("envinit.json", File.ReadAllText(Path.Combine(game.data, "envinit.json")).Replace("\"center\":", "\"right\": { \"xpos\": 300 }, \"left\": { \"xpos\": -200, \"ypos\": 50 }, \"center\":"));
+        game.start("[room time=0]\n[newlay name=sign file=img_sign level=1]\n[layer name=sign time=0]\n[char name=aoi sync]\np1\n" +
+            "[aoi smile]\np2\n[char name=aoi xpos=-300 trans=fade]\np3\n[char name=aoi level=2]\np4\n[aoi hide]\np5\n[char name=aoi time=0]\np6\n[char name=aoi hide time=0]\np7\n" +
+            "[char name=aoi right time=0]\n[aoi left trans=fade]\np8\n[aoi pos=right xpos=100 time=0]\np9\n");
         Assert.Contains("Layers/aoi-fore tex=FadeTex:aoi_stand_uniform,FadeFaceTex:aoi_face_normal", game.picture);
         game.click(2);
         Assert.Contains("Layers/aoi-fore tex=MainTex:aoi_stand_uniform,MainFaceTex:aoi_face_normal pos=(0,0) size=(400,600) rot=0 opacity=255 Trans=0", game.picture);
@@ -87,6 +91,14 @@ public class EXTests
         Assert.NotNull(game.line("Layers/aoi-fore"));
         next(game, 3);
         Assert.Null(game.line("Layers/aoi-fore"));
+        // declared positions, by a bare name or pos=, and xpos= on the same tag wins
+        next(game, 10);
+        Assert.Equal(new Vector2(300, 0), pos(game, "Layers/aoi-fore"));
+        Assert.Equal(new Vector2(-200, -50), pos(game, "Layers/aoi-back"));
+        game.run(30);
+        Assert.Equal(new Vector2(-200, -50), pos(game, "Layers/aoi-fore"));
+        next(game, 3);
+        Assert.Equal(new Vector2(100, 0), pos(game, "Layers/aoi-fore"));
     }
 
     [Fact]

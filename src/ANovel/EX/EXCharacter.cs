@@ -92,6 +92,12 @@ namespace ANovel.EX
                 }
             }
 
+            PositionInfo position = EXLayerManager.GetPosition(param);
+            if (position != null)
+            {
+                xoffset = position.xpos;
+                yoffset = position.ypos;
+            }
             param.setInt("xpos", ref xoffset);
             param.setInt("ypos", ref yoffset);
             param.setInt("opacity", ref opacity);

@@ -5,9 +5,9 @@ using Xunit;
 
 public class SaveLoadTests
 {
-    const string scenario = "[init_message][bgm storage=bgm_1 volume=&(v=0.5)+0.5]\n[room time=0]\n[char name=aoi time=0]\n" +
+    const string scenario = "[init_message][bgm storage=bgm_1 volume=&(v=0.5)]\n[room time=0]\n[char name=aoi time=0]\n" +
         "[wloopmove target=aoi path=(200,0,255,100,100,0) time=1000 return nostop]\n[image storage=ch1_a layer=1 visible=true]\n" +
-        "[change_message]\n[disp_message storage=ch1]\npage one\npage two\n[image storage=ch2_a layer=2 visible=true][se storage=se_1 volume=&(v=0.2)]\npage three\npage four\n";
+        "[change_message]\n[disp_message storage=ch1]\npage one\npage two\n[image storage=ch2_a layer=2 visible=true][se storage=se_1 volume=&(v=0.2)][bgm storage=bgm_1 volume=0.2]\npage three\npage four\n";
 
     // The screen without the character that wloopmove moves
     static string screen(TestGame game)
@@ -56,7 +56,7 @@ public class SaveLoadTests
         Assert.Equal(new[] { "[dispname name=ch1]page one" }, game.main.log.data.ToArray());
         Assert.Equal(0.5f, ANUtility.variables["v"]);
         Assert.Contains("Main Camera[0] clip=bgm_1", game.picture);
-        Assert.Contains("volume=1 loop playing", game.picture);
+        Assert.Contains("volume=0.5 loop playing", game.picture);
         Assert.DoesNotContain("once playing", game.picture);
         Assert.Single(game.main.eventManager.containEvents("EXMoveEvent", "type"));
         game.run(30);

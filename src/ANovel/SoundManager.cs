@@ -97,7 +97,7 @@ namespace ANovel{
 				// Only looping channels are resumed; a one-off sound saved mid-play comes back as
 				// STOP.
 				if((bool)dic["loop"]){
-					play((string)dic["playFile"]);
+					play((string)dic["playFile"],(float)(double)dic["volume"]);
 					loop = true;
 					flags = LitJson.JsonMapper.ToObject<int[]>((string)dic["flags"]);
 					// A paused channel is started, paused at once and then moved to its saved

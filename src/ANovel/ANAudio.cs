@@ -282,7 +282,7 @@ namespace ANovel
                 {
                     if ( Name.IndexOf( "[", n ) != -1 )
                     {
-                        n ++;
+                        n = Name.IndexOf( "[", n ) + 1;
                         for( ; Name[n] != ']' ; n++ )
                         {
                             d2 += Name[ n ];

@@ -42,10 +42,10 @@ public class StreamingTests
     {
         TestGame game = new TestGame();
         encrypted(Script, files(), 1024);
-        // sbgは最初のchunkがない、sbgmは4つのうち2つ目がない(1024 byte = 490 samples)
+        // sbgは最初のchunkがない、sbgmは4つのうち2つ目がない(1024 byte = 483 samples)
         File.Delete(chunk("/data/sbg.png", 0));
         File.Delete(chunk("/data/sbgm.wav", 1));
-        play(game, "tex=- pos=(0,0) size=(2,2)", 490);
+        play(game, "tex=- pos=(0,0) size=(2,2)", 483);
         Assert.False(ANDownloader.StreamingDatas.ContainsKey("sbg"));
         Assert.Equal(1024, ANDownloader.StreamingDatas["sbgm"].size);
     }
@@ -133,18 +133,21 @@ public class StreamingTests
         return b;
     }
 
-    // 無音、モノラル8000HzのPCM16 wav
+    // 無音、モノラル8000HzのPCM16 wav、dataの前に奇数長(5 byte)のLIST chunk
     static byte[] wav(int samples)
     {
         MemoryStream ms = new MemoryStream();
         BinaryWriter bw = new BinaryWriter(ms);
         bw.Write(Encoding.ASCII.GetBytes("RIFF"));
-        bw.Write(36 + samples * 2);
+        bw.Write(50 + samples * 2);
         bw.Write(Encoding.ASCII.GetBytes("WAVEfmt "));
         foreach (int i in new int[] { 16, 0x10001, 8000, 16000, 0x100002 })
         {
             bw.Write(i);
         }
+        bw.Write(Encoding.ASCII.GetBytes("LIST"));
+        bw.Write(5);
+        bw.Write(new byte[6]);
         bw.Write(Encoding.ASCII.GetBytes("data"));
         bw.Write(samples * 2);
         bw.Write(new byte[samples * 2]);

@@ -84,7 +84,7 @@ namespace ANovel
                     clip.SetData( data, 0 );
                     return clip;
                 }
-                pos += 8 + length;
+                pos += 8 + length + length % 2;
             }
             return null;
         }

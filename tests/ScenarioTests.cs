@@ -30,11 +30,13 @@ public class ScenarioTests
     }
 
     [Fact]
-    public void ErubyAddsToTheRunningTextAndBackcharOverwritesTheLastCharacter()
+    public void ErubyAddsToTheRunningTextAndBackcharOverwritesTheLastCharacterButNotPastTheRowStart()
     {
-        TestGame game = new TestGame().start(window + "AB[backchar]C[eruby text=D]E\n");
+        TestGame game = new TestGame().start(window + "AB[backchar]C[eruby text=D]E\n[backchar]AB[r][backchar]C\n");
         game.run(120);
         Assert.Contains("| ACDE", game.picture);
+        game.click(120);
+        Assert.Contains("| AB\n    | C\n", game.picture);
     }
 
     [Fact]

@@ -62,6 +62,7 @@ namespace ANovel
         {
             float step = font.height + pitch;
             float right = width - margin.z;
+            drawPosX = Mathf.Max( drawPosX, margin.x );
             bool wrap = drawPosX + step > right;
             if ( ANUtility.wwFollowing.IndexOf( c ) != -1 )
             {

@@ -18,7 +18,8 @@ public class LayerTagTests
         TestGame game = new TestGame().start(
             "[image layer=1 storage=ch1_a left=100 top=60 visible=true]\n[layopt layer=1 opacity=128]\n" +
             "[backlay]\n[image layer=2 page=back storage=ch2_a left=0 top=0 visible=true]\n" +
-            "[layopt layer=1 page=back left=700]\n[trans layer=2 time=300]\n[wt]\nend\n");
+            "[layopt layer=1 page=back left=700]\n[trans layer=2 time=300]\n[wt]\nend\n" +
+            "[backlay]\n[image layer=1 page=back storage=ch1_b]\n[trans layer=1 time=300]\n[wt]\nend\n");
         // left/top are the image's top-left corner: the centre is 100+200-640, -(60+300-360).
         Assert.Equal("Layers/fore1 tex=MainTex:ch1_a pos=(-340,0) size=(400,600) rot=0 opacity=128 Trans=0", game.line("Layers/fore1"));
         // The back page shows only while its layer is in transition; fore2 was hidden.
@@ -29,6 +30,10 @@ public class LayerTagTests
         Assert.StartsWith("Layers/fore2 tex=MainTex:ch2_a pos=(-440,60)", game.line("Layers/fore2"));
         Assert.Null(game.line("Layers/back2"));
         Assert.StartsWith("Layers/fore1 tex=MainTex:ch1_a pos=(-340,0)", game.line("Layers/fore1"));
+        // Only the texture changes: the layer keeps its opacity.
+        game.run(10);
+        game.click(20);
+        Assert.Equal("Layers/fore1 tex=MainTex:ch1_b pos=(-340,0) size=(400,600) rot=0 opacity=128 Trans=0", game.line("Layers/fore1"));
     }
 
     [Fact]

@@ -53,7 +53,7 @@ namespace ANovel
         public Texture2D fadeTex
         {
             get { return mat.GetTexture( "_FadeTex" ) as Texture2D; }
-            set { setTexture( "_FadeTex", fadeParam, value ); }
+            set { setTexture( "_FadeTex", fadeParam, value ); fadeOpacity = opacity; }
         }
 
         public Texture2D ruleTex

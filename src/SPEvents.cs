@@ -253,7 +253,7 @@ public class FlashEvent : ANEvent
         }else if(flashTimer < flashLimit * 2){
             layer.image.opacity = (1-(flashTimer - flashLimit)/flashLimit)*255;
         }else{
-            flashTimer -= flashLimit;
+            flashTimer -= flashLimit * 2;
         }
     }
 

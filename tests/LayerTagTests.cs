@@ -143,10 +143,13 @@ public class LayerTagTests
     public void FlashWaitsShakeAndRollReturnHomeAndClicksSkipThem()
     {
         TestGame game = new TestGame().start(
-            "[image layer=1 storage=ch1_a left=440 top=60 visible=true]\n[flash color=white time=400]\n[wflash]\np1\n" +
+            "[image layer=1 storage=ch1_a left=440 top=60 visible=true]\n[flash color=white time=400 count=2]\n[wflash]\np1\n" +
             "[shake_image name1=ch1_a time=5000 vmax=20]\np2\n[roll_image name1=ch1_a time=300 hmax=20]\np3\n");
-        game.run(4);
+        game.run(2);
         Assert.Matches("Layers/fore9 tex=MainTex:<2x2> pos=\\(0,0\\) size=\\(1280,720\\) rot=0 opacity=1\\d\\d ", game.picture);
+        // The second of the two flashes rises again.
+        game.run(11);
+        Assert.Equal("Layers/fore9 tex=MainTex:<2x2> pos=(0,0) size=(1280,720) rot=0 opacity=85 Trans=0", game.line("Layers/fore9"));
         game.run(30);
         Assert.Null(game.line("Layers/fore9"));
         game.click(10);

@@ -112,13 +112,9 @@ namespace UnityEngine
         // As in Unity: behaviours get Awake once their object is active in the hierarchy.
         internal void Wake()
         {
-            foreach (Component c in components.ToArray())
+            foreach (MonoBehaviour behaviour in GetComponents<MonoBehaviour>())
             {
-                MonoBehaviour behaviour = c as MonoBehaviour;
-                if (behaviour != null)
-                {
-                    behaviour.Wake();
-                }
+                behaviour.Wake();
             }
             foreach (GameObject child in children.ToArray())
             {

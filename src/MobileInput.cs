@@ -58,7 +58,7 @@ public class MobileInput:ANInputManager
 			}
 			
 			//スワイプ継続中に指一本離されたら徐々にとまる
-			if(Mathf.Abs(move.x)>0.01f && Mathf.Abs(move.y)>0.01f)move -= move * Time.deltaTime;
+			if(Mathf.Abs(move.x)>0.01f || Mathf.Abs(move.y)>0.01f)move -= move * Time.deltaTime;
 
 			NOW = STATE.ZERO;
 			break;

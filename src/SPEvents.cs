@@ -48,6 +48,7 @@ public class SPQuakeSubEvent
         layer.left = startPos.x + toPos.x;
         layer.top = startPos.y + toPos.y;
         tmpPos = toPos;
+        qtimer = 0;
         toPos = new Vector2(UnityEngine.Random.Range(-limitPos.x, limitPos.x), UnityEngine.Random.Range(-limitPos.y, limitPos.y));
         qlimit = UnityEngine.Random.Range(0.02f, 0.05f);
         if(qlimit + timer > limitTime)

@@ -126,5 +126,11 @@ public class InputTests
         touch(game, 0);
         game.run(100);
         Assert.Contains("| page 5", game.picture);
+        // the momentum of an upright swipe dies down once the finger lifts
+        touch(game, 1);
+        touch(game, 1, -20);
+        touch(game, 0);
+        game.run(400);
+        Assert.InRange(game.main.input.wheelDelta(), -0.5f, 0.5f);
     }
 }

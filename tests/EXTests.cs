@@ -169,7 +169,8 @@ public class EXTests
     public void WmoveFollowsItsPathAndWloopmoveReturns()
     {
         TestGame game = new TestGame().start(shown + "[wmove target=aoi path=(100,0,255,100,100,0)(100,-100,128,150,150,10) time=300]\n" +
-            "[newlay name=sign file=img_sign]\n[layer name=sign time=0]\n[wloopmove layer=sign path=(@+100,@,255,100,100,0) time=200 return]\np1\n");
+            "[newlay name=sign file=img_sign]\n[layer name=sign time=0]\n[wloopmove layer=sign path=(@+100,@,255,100,100,0) time=200 return]\np1\n" +
+            "p2\n[wloopmove target=aoi path=(@,@+50,128,150,150,10) time=200 accel=-2]\np3\n");
         game.run(9);
         Assert.Equal(new Vector2(50, 0), pos(game, "Layers/aoi-fore"), new Near());
         game.run(30);
@@ -187,6 +188,9 @@ public class EXTests
         Assert.InRange(xs.Min(), 0, 5);
         game.click(2);
         Assert.Empty(game.main.eventManager.containEvents("MoveEvent", "type"));
+        // a decelerating loop passes its last point without reading past it
+        next(game, 60);
+        Assert.NotEmpty(game.main.eventManager.containEvents("MoveEvent", "type"));
     }
 
     [Fact]

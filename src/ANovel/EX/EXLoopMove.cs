@@ -120,7 +120,7 @@ namespace ANovel.EX
                 {
                     t = 1 - Mathf.Pow(1 - t, -accel);
                 }
-                moveFunc(limitTime * pointCount * t);
+                moveFunc(Mathf.Min(limitTime * pointCount * t, limitTime * pointCount * 0.99999f));
             }
         }
 

@@ -136,7 +136,7 @@ public class EXTests
     [Fact]
     public void ActionsByModuleAndFromEnvinitRunTheirStepsInOrder()
     {
-        TestGame game = new TestGame().start(shown + "p1\n[action target=stage module=LayerQuakeActionModule vibration=10 time=300]\n[action target=aoi hop]\np2\n");
+        TestGame game = new TestGame().start(shown + "p1\n[action target=stage module=LayerQuakeActionModule vibration=10 time=300]\n[action target=aoi hop]\np2\n[action target=aoi action=nosuch]\np3\n");
         next(game, 7);
         // the quake moves the whole screen, the first step of hop jumps
         Vector2 stage = pos(game, "Layers/stage-fore");
@@ -151,6 +151,10 @@ public class EXTests
         Assert.Equal(new Vector2(100, 0), pos(game, "Layers/aoi-fore"));
         Assert.Equal(100, layers(game).chara["aoi"].xoffset);
         Assert.Empty(game.main.eventManager.containEvents("EXAction", "type"));
+        // an action the table lacks does nothing
+        next(game, 3);
+        Assert.Empty(game.main.eventManager.containEvents("EXAction", "type"));
+        Assert.Equal(new Vector2(100, 0), pos(game, "Layers/aoi-fore"));
     }
 
     [Fact]

@@ -64,6 +64,7 @@ namespace ANovel.EX
 			action = EXLayerActionParser.creatAction(layer,param);
 			if(action == null)
 			{
+				layer = null;
 				endFlag = true;
 				return;
 			}

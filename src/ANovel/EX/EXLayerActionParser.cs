@@ -314,7 +314,7 @@ namespace ANovel.EX
 			JsonData res = null;
 			if(param.ContainsKey("action"))
 			{
-				res = actions[param["action"]];
+				res = getActionData(param["action"]);
 			}
 			else if(param.ContainsKey("name")&&actions.ContainsKey(param["name"]))
 			{

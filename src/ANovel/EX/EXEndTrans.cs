@@ -157,6 +157,7 @@ namespace ANovel.EX
                 }
                 else
                 {
+                    layers.stage.STATE = EXObject.EVENTMODE.HIDE;
                     layers.stage.deleteBackLayer();
                 }
             }
@@ -196,6 +197,7 @@ namespace ANovel.EX
                     }
                     else
                     {
+                        obj.Value.STATE = EXObject.EVENTMODE.HIDE;
                         obj.Value.deleteBackLayer();
                     }
                 }
@@ -236,6 +238,7 @@ namespace ANovel.EX
                     }
                     else
                     {
+                        obj.Value.STATE = EXObject.EVENTMODE.HIDE;
                         obj.Value.deleteBackLayer();
                     }
                 }

@@ -119,7 +119,8 @@ public class EXTests
     public void BegintransChangesSeveralThroughOneTransition()
     {
         TestGame game = new TestGame().start(shown + "[newlay name=sign file=img_sign]\n[layer name=sign time=0]\np1\n" +
-            "[begintrans]\n[room night]\n[char name=aoi hide]\n[sign xpos=100]\n[endtrans trans=fade]\np2\n");
+            "[begintrans]\n[room night]\n[char name=aoi hide]\n[sign xpos=100]\n[endtrans trans=fade]\np2\n" +
+            "[room hide time=0]\np3\n[begintrans]\n[street day]\n[endtrans trans=fade]\np4\n");
         next(game, 10);
         Assert.Contains("SubLayers/copy tex=tex:<1280x720> pos=(0,0) size=(1280,720) rot=0 opacity=255 Trans=0.3", game.picture);
         Assert.Contains("SubLayers/stage-back tex=MainTex:bg_room_night", game.picture);
@@ -131,12 +132,17 @@ public class EXTests
         Assert.StartsWith("Layers/stage-fore tex=MainTex:bg_room_night", game.line("Layers/stage-fore"));
         Assert.StartsWith("Layers/sign-fore tex=MainTex:img_sign pos=(100,0)", game.line("Layers/sign-fore"));
         Assert.Equal(EXObject.EVENTMODE.SHOW, layers(game).image["sign"].STATE);
+        // a stage with no fore layer gets one from the back
+        next(game, 3);
+        next(game, 40);
+        Assert.DoesNotContain("SubLayers", game.picture);
+        Assert.StartsWith("Layers/stage-fore tex=MainTex:bg_street_day", game.line("Layers/stage-fore"));
     }
 
     [Fact]
     public void ActionsByModuleAndFromEnvinitRunTheirStepsInOrder()
     {
-        TestGame game = new TestGame().start(shown + "p1\n[action target=stage module=LayerQuakeActionModule vibration=10 time=300]\n[action target=aoi hop]\np2\n[action target=aoi action=nosuch]\np3\n");
+        TestGame game = new TestGame().start(shown + "p1\n[action target=stage module=LayerQuakeActionModule vibration=10 time=300]\n[action target=aoi hop]\np2\n[action target=aoi action=nosuch]\np3\n[action target=aoi module=LayerAccelMoveModule x=200 time=600]\np4\n");
         next(game, 7);
         // the quake moves the whole screen, the first step of hop jumps
         Vector2 stage = pos(game, "Layers/stage-fore");
@@ -155,6 +161,9 @@ public class EXTests
         next(game, 3);
         Assert.Empty(game.main.eventManager.containEvents("EXAction", "type"));
         Assert.Equal(new Vector2(100, 0), pos(game, "Layers/aoi-fore"));
+        // halfway through, an accelerating move has gone a quarter of the way
+        next(game, 18);
+        Assert.InRange(pos(game, "Layers/aoi-fore").x, 115, 135);
     }
 
     [Fact]

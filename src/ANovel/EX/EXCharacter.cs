@@ -140,6 +140,10 @@ namespace ANovel.EX
             {
                 list[kvp.Key] = kvp.Value;
             }
+            foreach (KeyValuePair<string, string> kvp in getUpdateParam(list["pose"], param, info))
+            {
+                list[kvp.Key] = kvp.Value;
+            }
             return getFileName(list, info);
         }
 

@@ -515,9 +515,9 @@ namespace ANovel.EX
 					{
 						g["delay"] = param["delay"];
 					}
-					if(param.ContainsKey("time"))
+					if(param.ContainsKey("nowait"))
 					{
-						g["nowait"] = param["time"];
+						g["nowait"] = param["nowait"];
 					}
 				}
 			}

@@ -64,6 +64,7 @@ namespace ANovel.EX
 			color = fadeColor;
 			opacity = fadeOpacity;
 			mainParam.copyParam(fadeParam);
+			mainFaceParam.copyParam(fadeFaceParam);
 			if (clear){fadeClear();}
 		}
 		

@@ -219,7 +219,7 @@ namespace ANovel.EX
 			}
 			if ( elm.ContainsKey("msgoff")){
 				if (elm["msgoff"] == string.Empty){
-					transInfo.msgoff = false;
+					transInfo.msgoff = true;
 				}else{
 					transInfo.msgoff = bool.Parse(elm["msgoff"]);
 				}

@@ -164,7 +164,7 @@ namespace ANovel.EX
         {
             if (elm["tag"] == "char" && elm.ContainsKey("name"))
             {
-                return chara[elm["name"]];
+                return chara.ContainsKey(elm["name"]) ? chara[elm["name"]] : null;
             }
             if (chara.ContainsKey(elm["tag"]))
             {

@@ -70,13 +70,13 @@ namespace ANovel.EX
             }
             if (fore != null)
             {
-                GameObject.Destroy(fore);
+                GameObject.Destroy(fore.gameObject);
                 fore = null;
             }
             if (back != null)
             {
-                GameObject.Destroy(back);
-                fore = null;
+                GameObject.Destroy(back.gameObject);
+                back = null;
             }
         }
 

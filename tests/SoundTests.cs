@@ -120,13 +120,13 @@ public class SoundTests
         Assert.Equal("Main Camera[2] clip=se_1 pos=0/8000 volume=0.5 loop stopped", game.line("Main Camera[2]"));
     }
 
-    // :[1]= 2 sets flag 1, :[2]= [1] copies it to flag 2, :[0]++ counts the passes; the link jumps back while flag 0 < flag 2.
+    // A stray four-character line is skipped; :[1]= 2 sets flag 1, :[2]= [1] copies it to flag 2, :[0]++ counts the passes; the link jumps back while flag 0 < flag 2.
     [Fact]
     public void LinkConditionOnFlagsJumpsBackUntilTheLabelsCountEnough()
     {
         TestGame game = new TestGame();
         File.Copy(Path.Combine(game.data, "bgm_1.wav"), Path.Combine(game.data, "cond.wav"));
-        game.write("cond.wav.sli.txt", "Label Position=100;Name=:[1]= 2;\nLabel Position=200;Name=:[2]= [1];\nLabel Position=1000;Name=:[0]++;\n"
+        game.write("cond.wav.sli.txt", "Note\nLabel Position=100;Name=:[1]= 2;\nLabel Position=200;Name=:[2]= [1];\nLabel Position=1000;Name=:[0]++;\n"
             + "Link From=2000;To=500;Smooth=False;Condition=lt;RefValue=0;CondVar=2;\nLabel Position=3000;Name=PASSED;\n");
         game.start("[bgm storage=cond loop=false]\n");
         Recorder r = record(game);

@@ -23,7 +23,7 @@ namespace ANovel
                 {
                     link.Add( getLinkData( line ) );
                 }
-                else if ( line.Substring( 0, 5 ) == "Label"  )
+                else if ( line.Length > 4 && line.Substring( 0, 5 ) == "Label"  )
                 {
                     label.Add( getLabelData( line ) );
                 }

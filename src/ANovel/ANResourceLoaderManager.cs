@@ -85,13 +85,13 @@ namespace ANovel
 
                 if ( load.complete )
                 {
-                    if ( dataList.Count > 0 && current.fileName == load.fileName )
+                    if ( dataList.Count > 0 && current != null && current.fileName == load.fileName )
                     {
                         load = dataList[0];
                         dataList.RemoveAt( 0 );
                         yield return main.StartCoroutine( load.loadResource( textIndex ) );
                     }
-                    else if ( current.fileName != currentFile )
+                    else if ( current == null || current.fileName != currentFile )
                     {
                         bool containList = false;
                         foreach ( ResourceLoader rd in dataList )

@@ -72,6 +72,18 @@ public class StreamingTests
         Assert.Contains("tex=MainTex:sb pos=(0,0) size=(200,200)", game.line("Layers/fore0"));
     }
 
+    [Fact]
+    public void AnAddedSearchPathFindsItsFilesUntilItIsRemoved()
+    {
+        TestGame game = new TestGame();
+        write(game.data + "/extra/only.txt", Encoding.UTF8.GetBytes("found"));
+        ANStorage.addAutoPath("extra/");
+        Assert.Equal("found", ANStorage.getTextData("only"));
+        ANStorage.removeAutoPath("extra/");
+        Assert.Equal(string.Empty, ANStorage.getTextData("only"));
+        Assert.Null(ANStorage.getBytesData("only"));
+    }
+
     // fore0: the image layer's picture, samples: the BGM's length
     static void play(TestGame game, string fore0, int samples)
     {

@@ -48,7 +48,7 @@ namespace ANovel
         /// </summary>
         public static void removeAutoPath( string path )
         {
-            paths.Remove( path );
+            paths.Remove( "ANovel/data/" + path );
         }
 
         public static object getResouse( string storage )
@@ -131,7 +131,7 @@ namespace ANovel
         public static byte[] getBytesData( string storage )
         {
             object obj = getResouse( storage );
-            if ( obj.GetType() ==  typeof( TextAsset ) )
+            if ( obj != null && obj.GetType() ==  typeof( TextAsset ) )
             {
                  return (obj as TextAsset).bytes ;
             }

@@ -101,4 +101,12 @@ public class ScenarioTests
         Assert.Equal(10, ANUtility.Calculator("&x+3"));
         Assert.Equal(3, ANUtility.Calculator("&Math.max(1,3)"));
     }
+
+    // loop: && binds tighter than ||; volume: 7\2 is 3, so 3/4.
+    [Fact]
+    public void ExpressionsInTagValuesBindAndBeforeOrAndDivideIntegers()
+    {
+        TestGame game = new TestGame().start("[bgm storage=bgm_1 loop=&1||0&&0 volume=&7\\2/4]\n");
+        Assert.EndsWith("volume=0.75 loop playing", game.line("Main Camera[0]"));
+    }
 }

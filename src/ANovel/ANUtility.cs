@@ -251,19 +251,6 @@ namespace ANovel
 			{
 				temp += t.Substring(4) + " ";
 			}
-			if(temp.Contains("&&"))
-			{
-				for(int i=min; i<max; i++)
-				{
-					if(data[i].Substring(0,3) == "OPE" && data[i].Substring(4) == "&&")
-					{
-						bool left = getValueCal(data, min, i-1)==1;
-						bool right = getValueCal(data, i+1, max)==1;
-						if(left && right)return 1;
-						return 0;
-					}
-				}
-			}
 			if(temp.Contains("||"))
 			{
 				for(int i=min; i<max; i++)
@@ -273,6 +260,19 @@ namespace ANovel
 						bool left = getValueCal(data, min, i-1)==1;
 						bool right = getValueCal(data, i+1, max)==1;
 						if(left || right)return 1;
+						return 0;
+					}
+				}
+			}
+			if(temp.Contains("&&"))
+			{
+				for(int i=min; i<max; i++)
+				{
+					if(data[i].Substring(0,3) == "OPE" && data[i].Substring(4) == "&&")
+					{
+						bool left = getValueCal(data, min, i-1)==1;
+						bool right = getValueCal(data, i+1, max)==1;
+						if(left && right)return 1;
 						return 0;
 					}
 				}
@@ -390,7 +390,7 @@ namespace ANovel
 						case "%":
 							return left % right;
 						case "\\":
-							return Math.abs(left / right);
+							return (int)(left / right);
 						}
 					}
 				}

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.UI;
 using LitJson;
@@ -374,15 +375,15 @@ public class ImageBaseEvent : ANEvent
         layer.mainTexSizeToLayerSize();
         if(elm.ContainsKey("left"))
         {
-            layer.left = float.Parse(elm["left"]) - ANSystemConfig.scWidth/2 + layer.width/2f;
+            layer.left = float.Parse(elm["left"], CultureInfo.InvariantCulture) - ANSystemConfig.scWidth/2 + layer.width/2f;
         }
         if(elm.ContainsKey("top"))
         {
-            layer.top = float.Parse(elm["top"]) - ANSystemConfig.scHeight/2 + layer.height/2f;
+            layer.top = float.Parse(elm["top"], CultureInfo.InvariantCulture) - ANSystemConfig.scHeight/2 + layer.height/2f;
         }
         if(elm.ContainsKey("opacity"))
         {
-            layer.image.opacity = float.Parse(elm["opacity"]);
+            layer.image.opacity = float.Parse(elm["opacity"], CultureInfo.InvariantCulture);
         }
         if(elm.ContainsKey("visible"))
         {
@@ -400,15 +401,15 @@ public class LayoptEvent : ANEvent
         ANLayer layer = main.layers.GetLayer(elm);
         if(elm.ContainsKey("left"))
         {
-            layer.left = float.Parse(elm["left"]) - ANSystemConfig.scWidth/2 + layer.width/2f;
+            layer.left = float.Parse(elm["left"], CultureInfo.InvariantCulture) - ANSystemConfig.scWidth/2 + layer.width/2f;
         }
         if(elm.ContainsKey("top"))
         {
-            layer.top = float.Parse(elm["top"]) - ANSystemConfig.scHeight/2 + layer.height/2f;
+            layer.top = float.Parse(elm["top"], CultureInfo.InvariantCulture) - ANSystemConfig.scHeight/2 + layer.height/2f;
         }
         if(elm.ContainsKey("opacity"))
         {
-            layer.image.opacity = float.Parse(elm["opacity"]);
+            layer.image.opacity = float.Parse(elm["opacity"], CultureInfo.InvariantCulture);
         }
         if(elm.ContainsKey("visible"))
         {

@@ -1,3 +1,5 @@
+using System.Globalization;
+using System.Threading;
 using ANovel;
 using Xunit;
 
@@ -102,11 +104,22 @@ public class ScenarioTests
         Assert.Equal(3, ANUtility.Calculator("&Math.max(1,3)"));
     }
 
-    // loop: && binds tighter than ||; volume: 7\2 is 3, so 3/4.
+    // loop: && binds tighter than ||; volume: 7\2 is 3, so 3/4; decimals read the same where the decimal mark is a comma.
     [Fact]
-    public void ExpressionsInTagValuesBindAndBeforeOrAndDivideIntegers()
+    public void ExpressionsInTagValuesBindAndBeforeOrDivideIntegersAndReadDecimalsInAnyLocale()
     {
-        TestGame game = new TestGame().start("[bgm storage=bgm_1 loop=&1||0&&0 volume=&7\\2/4]\n");
-        Assert.EndsWith("volume=0.75 loop playing", game.line("Main Camera[0]"));
+        CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+        Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            TestGame game = new TestGame().start("[bgm storage=bgm_1 loop=&1||0&&0 volume=&7\\2/4][se storage=se_1 buf=1 volume=0.5][se storage=se_2 buf=2 volume=&0.25*2]\n");
+            Assert.EndsWith("volume=0.75 loop playing", game.line("Main Camera[0]"));
+            Assert.Contains("volume=0.5 once", game.line("Main Camera[2]"));
+            Assert.Contains("volume=0.5 once", game.line("Main Camera[3]"));
+        }
+        finally
+        {
+            Thread.CurrentThread.CurrentCulture = culture;
+        }
     }
 }

@@ -4,6 +4,7 @@ using LitJson;
 using System;
 using System.Text;
 using System.IO;
+using System.Globalization;
 using System.Security.Cryptography;
 
 namespace ANovel
@@ -414,7 +415,7 @@ namespace ANovel
 				switch(data[min].Substring(0,3))
 				{
 				case "NUM":
-					return float.Parse(val);
+					return float.Parse(val, CultureInfo.InvariantCulture);
 				case "VAR":
 					return getVariable(val);
 				case "MET":

@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
+using System.Globalization;
 using LitJson;
 
 namespace ANovel
@@ -74,7 +75,7 @@ namespace ANovel
 			if(ContainsKey(key))
 			{
 				float res;
-				if(float.TryParse(this[key], out res))
+				if(float.TryParse(this[key], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out res))
 				{
 					value = res;
 					return true;
@@ -103,7 +104,7 @@ namespace ANovel
 			if(ContainsKey(key))
 			{
 				float res;
-				if(float.TryParse(this[key], out res))
+				if(float.TryParse(this[key], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out res))
 				{
 					value = res;
 					return true;

@@ -260,7 +260,7 @@ namespace ANovel.EX
             {
                 return init;
             }
-            return ANUtility.Calculator(v.Replace("@", "(" + start.ToString("0.####") + ")"));
+            return ANUtility.Calculator(v.Replace("@", "(" + start.ToString("0.####", CultureInfo.InvariantCulture) + ")"));
         }
 
         //tはステップの開始からの時間、終わったらtrue

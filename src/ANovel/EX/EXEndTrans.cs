@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
+using System.Globalization;
 using LitJson;
 
 namespace ANovel.EX
@@ -74,7 +75,7 @@ namespace ANovel.EX
                 param.setFloatValue("time", out limitTime, 500);
                 if (param.ContainsKey("vague"))
                 {
-                    cLayer.vague = float.Parse(param["vague"]);
+                    cLayer.vague = float.Parse(param["vague"], CultureInfo.InvariantCulture);
                 }
                 if (param.ContainsKey("rule"))
                 {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Reflection;
 using LitJson;
 namespace ANovel.EX
@@ -20,11 +21,11 @@ namespace ANovel.EX
 		{
 			if(elm.ContainsKey("rotate"))
 			{
-				elm["value"] = elm["rotate"].ToString();
+				elm["value"] = Convert.ToString(elm["rotate"], CultureInfo.InvariantCulture);
 			}
 			else if(elm.ContainsKey("angle"))
 			{
-				elm["value"] = elm["angle"].ToString();
+				elm["value"] = Convert.ToString(elm["angle"], CultureInfo.InvariantCulture);
 			}
 			info.addAction(target,"rotate",typeof(MoveAction),elm);
 		}
@@ -85,7 +86,7 @@ namespace ANovel.EX
 		{
 			if(elm.ContainsKey("vibration"))
 			{
-				elm["vibration"] = (float.Parse((string)elm["vibration"]) / 2.0f).ToString();
+				elm["vibration"] = (float.Parse((string)elm["vibration"], CultureInfo.InvariantCulture) / 2.0f).ToString(CultureInfo.InvariantCulture);
 			}
 			info.addAction(target,"left",typeof(RandomAction),elm);
 			info.addAction(target,"top",typeof(RandomAction),elm);
@@ -101,11 +102,11 @@ namespace ANovel.EX
 			info.delAction(target,"left");
 			if(elm.ContainsKey("cycle"))
 			{
-				elm["time"] = (float.Parse((string)elm["cycle"]) / 2.0f).ToString();
+				elm["time"] = (float.Parse((string)elm["cycle"], CultureInfo.InvariantCulture) / 2.0f).ToString(CultureInfo.InvariantCulture);
 			}
 			if(elm.ContainsKey("vibration"))
 			{
-				elm["vibration"] = (float.Parse((string)elm["vibration"])).ToString();
+				elm["vibration"] = (float.Parse((string)elm["vibration"], CultureInfo.InvariantCulture)).ToString(CultureInfo.InvariantCulture);
 			}
 			
 			info.addAction(target,"top",typeof(SinAction),elm);
@@ -120,11 +121,11 @@ namespace ANovel.EX
 		{
 			if(elm.ContainsKey("cycle"))
 			{
-				elm["time"] = (float.Parse((string)elm["cycle"]) / 2.0f).ToString();
+				elm["time"] = (float.Parse((string)elm["cycle"], CultureInfo.InvariantCulture) / 2.0f).ToString(CultureInfo.InvariantCulture);
 			}
 			if(elm.ContainsKey("vibration"))
 			{
-				elm["vibration"] = (-float.Parse((string)elm["vibration"])).ToString();
+				elm["vibration"] = (-float.Parse((string)elm["vibration"], CultureInfo.InvariantCulture)).ToString(CultureInfo.InvariantCulture);
 			}
 			info.addAction(target,"left",typeof(SinAction),elm);
 			info.delAction(target,"top");
@@ -176,11 +177,11 @@ namespace ANovel.EX
 		{
 			if(elm.ContainsKey("time"))
 			{
-				elm["cycle"] = (float.Parse(elm["time"].ToString()) * 2.0f).ToString();
+				elm["cycle"] = (Convert.ToSingle(elm["time"], CultureInfo.InvariantCulture) * 2.0f).ToString(CultureInfo.InvariantCulture);
 			}
 			if(elm.ContainsKey("zoom"))
 			{
-				elm["vibration"] = (float.Parse(elm["zoom"].ToString()) - 100.0f).ToString();
+				elm["vibration"] = (Convert.ToSingle(elm["zoom"], CultureInfo.InvariantCulture) - 100.0f).ToString(CultureInfo.InvariantCulture);
 			}
 			info.addAction(target,"zoomx",typeof(SinAction),elm);
 			info.addAction(target,"zoomy",typeof(SinAction),elm);
@@ -190,7 +191,7 @@ namespace ANovel.EX
 		{
 			if(elm.ContainsKey("vibration"))
 			{
-				elm["vibration"] = (float.Parse((string)elm["vibration"]) / 2.0f).ToString();
+				elm["vibration"] = (float.Parse((string)elm["vibration"], CultureInfo.InvariantCulture) / 2.0f).ToString(CultureInfo.InvariantCulture);
 			}
 			info.addAction(target,"zoomx",typeof(RandomAction),elm);
 			info.addAction(target,"zoomy",typeof(RandomAction),elm);
@@ -200,7 +201,7 @@ namespace ANovel.EX
 		{
 			if(elm.ContainsKey("angvel"))
 			{
-				elm["cycle"] = (360.0f / float.Parse((string)elm["angvel"]) * 1000.0f).ToString();
+				elm["cycle"] = (360.0f / float.Parse((string)elm["angvel"], CultureInfo.InvariantCulture) * 1000.0f).ToString(CultureInfo.InvariantCulture);
 			}
 			elm["vibration"] = "360";
 			elm["offtime"] = "0";
@@ -211,7 +212,7 @@ namespace ANovel.EX
 		{
 			if(elm.ContainsKey("vibration"))
 			{
-				elm["vibration"] = (float.Parse((string)elm["vibration"]) / 2.0f).ToString();
+				elm["vibration"] = (float.Parse((string)elm["vibration"], CultureInfo.InvariantCulture) / 2.0f).ToString(CultureInfo.InvariantCulture);
 			}
 			info.addAction(target,"rotate",typeof(RandomAction),elm);
 		}
@@ -220,7 +221,7 @@ namespace ANovel.EX
 		{
 			if(elm.ContainsKey("angle"))
 			{
-				elm["value"] = "@+" + float.Parse(elm["angle"].ToString());
+				elm["value"] = "@+" + Convert.ToSingle(elm["angle"], CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture);
 			}
 			else
 			{
@@ -377,7 +378,7 @@ namespace ANovel.EX
 			if(p.ContainsKey("module") || p.ContainsKey("moduleName"))
 			{
 				foreach (var param in p) {
-					res[param.Key] = param.Value.ToString();
+					res[param.Key] = Convert.ToString(param.Value, CultureInfo.InvariantCulture);
 				}
 				if(time != null)
 				{
@@ -423,7 +424,7 @@ namespace ANovel.EX
 			}
 			if(time != null)
 			{
-				res["time"] = string.Empty + time;
+				res["time"] = Convert.ToString(time, CultureInfo.InvariantCulture);
 			}
 			if(over != null)
 			{

@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace ANovel.EX
 {
@@ -85,13 +86,13 @@ namespace ANovel.EX
             string[] ani = param["path"].Split(new char[] { '(', ',', ')' }, System.StringSplitOptions.RemoveEmptyEntries);
             for (int i = 0; i < ani.Length; i += 6)
             {
-                path.Add(ANUtility.Calculator(ani[i].Replace("@", string.Empty + layer.left),false));
-                path.Add(ANUtility.Calculator(ani[i + 1].Replace("@", string.Empty + layer.top), false));
-                path.Add(ANUtility.Calculator(ani[i + 2].Replace("@", string.Empty + layer.image.opacity), false));
+                path.Add(ANUtility.Calculator(ani[i].Replace("@", layer.left.ToString(CultureInfo.InvariantCulture)),false));
+                path.Add(ANUtility.Calculator(ani[i + 1].Replace("@", layer.top.ToString(CultureInfo.InvariantCulture)), false));
+                path.Add(ANUtility.Calculator(ani[i + 2].Replace("@", layer.image.opacity.ToString(CultureInfo.InvariantCulture)), false));
                 //EX
-                path2.Add(ANUtility.Calculator(ani[i + 3].Replace("@", string.Empty +  (layer as EXLayer).zoomx), false));
-                path2.Add(ANUtility.Calculator(ani[i + 4].Replace("@", string.Empty +  (layer as EXLayer).zoomy), false));
-                path2.Add(ANUtility.Calculator(ani[i + 5].Replace("@", string.Empty + layer.rotate), false));
+                path2.Add(ANUtility.Calculator(ani[i + 3].Replace("@", (layer as EXLayer).zoomx.ToString(CultureInfo.InvariantCulture)), false));
+                path2.Add(ANUtility.Calculator(ani[i + 4].Replace("@", (layer as EXLayer).zoomy.ToString(CultureInfo.InvariantCulture)), false));
+                path2.Add(ANUtility.Calculator(ani[i + 5].Replace("@", layer.rotate.ToString(CultureInfo.InvariantCulture)), false));
             }
         }
 

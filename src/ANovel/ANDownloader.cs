@@ -230,16 +230,19 @@ namespace ANovel
                     WWW data = new WWW(path);
                     yield return data ;
 
-                    string text = ANUtility.getFixText( ANEncryption.Decrypt( data.bytes ) );
-
-                    Dictionary< string, string > dic = JsonMapper.ToObject< Dictionary< string, string > >( text );
-                    foreach( KeyValuePair< string, string > kvp in dic )
+                    if ( string.IsNullOrEmpty( data.error ) )
                     {
-                        StreamingData stream = new StreamingData();
-                        StreamingDatas[ kvp.Key ] = stream;
-                        stream.noDelete = true;
-                        stream.size = 0;
-                        stream.resouse = kvp.Value;
+                        string text = ANUtility.getFixText( ANEncryption.Decrypt( data.bytes ) );
+
+                        Dictionary< string, string > dic = JsonMapper.ToObject< Dictionary< string, string > >( text );
+                        foreach( KeyValuePair< string, string > kvp in dic )
+                        {
+                            StreamingData stream = new StreamingData();
+                            StreamingDatas[ kvp.Key ] = stream;
+                            stream.noDelete = true;
+                            stream.size = 0;
+                            stream.resouse = kvp.Value;
+                        }
                     }
 
                 }

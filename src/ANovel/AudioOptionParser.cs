@@ -61,7 +61,7 @@ namespace ANovel
             string o = string.Empty;
             if ( line.IndexOf( key ) != -1 )
             {
-                for( int n = line.IndexOf( "=", line.IndexOf( key ) ) + 1 ; line[n] != ';' ; n++ )
+                for( int n = line.IndexOf( "=", line.IndexOf( key ) ) + 1 ; n > 0 && n < line.Length && line[n] != ';' ; n++ )
                 {
                     o += line[ n ];
                 }

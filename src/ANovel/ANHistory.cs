@@ -29,7 +29,7 @@ namespace ANovel
 
         public virtual void nextPage()
         {
-            if ( curentLine != string.Empty )
+            if ( !string.IsNullOrEmpty( curentLine ) )
             {
                data.Add( curentLine );
                curentLine = string.Empty;

@@ -120,7 +120,8 @@ public class EXTests
     {
         TestGame game = new TestGame().start(shown + "[newlay name=sign file=img_sign]\n[layer name=sign time=0]\np1\n" +
             "[begintrans]\n[room night]\n[char name=aoi hide]\n[sign xpos=100]\n[endtrans trans=fade]\np2\n" +
-            "[room hide time=0]\np3\n[begintrans]\n[street day]\n[endtrans trans=fade]\np4\n");
+            "[room hide time=0]\np3\n[begintrans]\n[street day]\n[char name=aoi scale=150]\n[endtrans trans=fade]\np4\n" +
+            "[action target=aoi hop]\np5\n[char name=aoi xpos=100 time=0]\np6\n");
         next(game, 10);
         Assert.Contains("SubLayers/copy tex=tex:<1280x720> pos=(0,0) size=(1280,720) rot=0 opacity=255 Trans=0.3", game.picture);
         Assert.Contains("SubLayers/stage-back tex=MainTex:bg_room_night", game.picture);
@@ -137,6 +138,10 @@ public class EXTests
         next(game, 40);
         Assert.DoesNotContain("SubLayers", game.picture);
         Assert.StartsWith("Layers/stage-fore tex=MainTex:bg_street_day", game.line("Layers/stage-fore"));
+        // the scale set inside the transition stays after an action and the next change
+        next(game, 40);
+        next(game, 3);
+        Assert.Contains("Layers/aoi-fore tex=MainTex:aoi_stand_uniform,MainFaceTex:aoi_face_normal pos=(100,0) size=(600,900)", game.picture);
     }
 
     [Fact]

@@ -155,7 +155,7 @@ namespace ANovel
         /// <summary>
         /// テクスチャ以外をコピー
         /// </summary>
-        public void copyParam( GraphicLayer src )
+        public virtual void copyParam( GraphicLayer src )
         {
             left = src.left;
             top = src.top;

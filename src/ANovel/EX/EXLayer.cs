@@ -12,5 +12,13 @@ namespace ANovel.EX
 		public float zoomy = 100;
 		
 		public EXLayer():base(){}
+
+		//ズームもコピー
+		public override void copyParam(GraphicLayer src)
+		{
+			base.copyParam(src);
+			EXLayer ex = src as EXLayer;
+			if (ex != null){zoomx = ex.zoomx; zoomy = ex.zoomy;}
+		}
 	}
 }

@@ -73,8 +73,6 @@ namespace ANovel.EX
         protected static void commit(EXObject target)
         {
             target.fore.copyLayer(target.back);
-            target.fore.zoomx = target.back.zoomx;
-            target.fore.zoomy = target.back.zoomy;
             target.deleteBackLayer();
         }
 

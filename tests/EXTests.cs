@@ -65,7 +65,7 @@ public class EXTests
         game.write("envinit.json", File.ReadAllText(Path.Combine(game.data, "envinit.json")).Replace("\"center\":", "\"right\": { \"xpos\": 300 }, \"left\": { \"xpos\": -200, \"ypos\": 50 }, \"center\":"));
         game.start("[room time=0]\n[newlay name=sign file=img_sign level=1]\n[layer name=sign time=0]\n[char name=aoi sync]\np1\n" +
             "[aoi smile]\np2\n[char name=aoi xpos=-300 trans=fade]\np3\n[char name=aoi level=2]\np4\n[aoi hide]\np5\n[char name=aoi time=0]\np6\n[char name=aoi hide time=0]\np7\n" +
-            "[char name=aoi right time=0]\n[aoi left trans=fade]\np8\n[aoi pos=right xpos=100 time=0]\np9\n");
+            "[aoi hide]\n[char name=nosuch]\n[char name=aoi right time=0]\n[aoi left trans=fade]\np8\n[aoi pos=right xpos=100 time=0]\np9\n");
         Assert.Contains("Layers/aoi-fore tex=FadeTex:aoi_stand_uniform,FadeFaceTex:aoi_face_normal", game.picture);
         game.click(2);
         Assert.Contains("Layers/aoi-fore tex=MainTex:aoi_stand_uniform,MainFaceTex:aoi_face_normal pos=(0,0) size=(400,600) rot=0 opacity=255 Trans=0", game.picture);
@@ -91,7 +91,8 @@ public class EXTests
         Assert.NotNull(game.line("Layers/aoi-fore"));
         next(game, 3);
         Assert.Null(game.line("Layers/aoi-fore"));
-        // declared positions, by a bare name or pos=, and xpos= on the same tag wins
+        // hiding a hidden character or naming an unknown one does nothing; declared positions,
+        // by a bare name or pos=, and xpos= on the same tag wins
         next(game, 10);
         Assert.Equal(new Vector2(300, 0), pos(game, "Layers/aoi-fore"));
         Assert.Equal(new Vector2(-200, -50), pos(game, "Layers/aoi-back"));
@@ -104,12 +105,13 @@ public class EXTests
     [Fact]
     public void NewlayLayerAndDellayMakeShowAndRemoveAnImage()
     {
-        TestGame game = new TestGame().start("[newlay name=sign file=img_sign xpos=300 ypos=-200]\n[layer name=sign]\np1\n[sign xpos=0 time=0]\np2\n[dellay name=sign]\np3\n");
+        TestGame game = new TestGame().start("[newlay name=sign file=img_sign xpos=300 ypos=-200]\n[layer name=sign]\np1\n[sign xpos=0 time=0]\np2\n[dellay name=sign]\n[layer name=sign]\np3\n");
         Assert.Contains("Layers/sign-fore tex=FadeTex:img_sign pos=(300,200) size=(300,200)", game.picture);
         game.run(60);
         Assert.Contains("Layers/sign-fore tex=MainTex:img_sign pos=(300,200) size=(300,200) rot=0 opacity=255 Trans=0", game.picture);
         next(game, 3);
         Assert.StartsWith("Layers/sign-fore tex=MainTex:img_sign pos=(0,200)", game.line("Layers/sign-fore"));
+        // naming it again after dellay does nothing
         next(game, 3);
         Assert.Null(game.line("Layers/sign-fore"));
         Assert.False(ANovelController.tagEvent.ContainsKey("sign"));

@@ -28,6 +28,7 @@ namespace ANovel.EX
         public override void start()
         {
             EXCharacter c = layers.GetChara(param);
+            if (c == null) { return; }
             target = c;
             if (!param.ContainsKey("noremove"))
             {

@@ -213,7 +213,7 @@ namespace ANovel.EX
         {
             if (elm["tag"] == "layer" && elm.ContainsKey("name"))
             {
-                return image[elm["name"]];
+                return image.ContainsKey(elm["name"]) ? image[elm["name"]] : null;
             }
             if (image.ContainsKey(elm["tag"]))
             {

@@ -52,7 +52,7 @@ namespace ANovel.EX
 		public override void update (float tick)
 		{
 			timer += tick;
-			endFlag = hander.doTrans(target,timer);
+			endFlag = hander == null || hander.doTrans(target,timer);
 		}
 		
 		public override bool endCheck(float tick)
@@ -62,7 +62,7 @@ namespace ANovel.EX
 		
 		public override void end ()
 		{
-			if (layers.begintrans){return;}
+			if (layers.begintrans || hander == null){return;}
 			hander.setResult(target);
 		}
 		

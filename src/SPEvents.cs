@@ -273,6 +273,8 @@ public class FlashEvent : ANEvent
 
     public override void restore(StoreData dic)
     {
+        base.restore(dic);
+        layer = ((LayerManager)main.layers).fore[9];
         endFlag = true;
     }
 }

@@ -103,4 +103,26 @@ public class SaveLoadTests
         game.click(30);
         Assert.Contains("| next", game.picture);
     }
+
+    [Fact]
+    public void AFlashSavedMidwayEndsAtTheLoadAndLaterLayersDrawOverRestoredOnes()
+    {
+        // disp_message saves when it ends, while the flash still runs
+        TestGame game = new TestGame().start("[init_message][room time=0][aoi time=0][aoi hide time=0][aoi time=0][aoi hide time=0]\n" +
+            "[newlay name=sign file=img_sign][layer name=sign time=0]\n" +
+            "[flash storage=effect_1 time=1500]\n[disp_message]\npage one\n[char name=aoi time=0]\npage two\n");
+        game.run(40);
+        Assert.NotNull(game.line("Layers/fore9"));
+        key(game, KeyCode.S);
+        game.run(120);
+        // a new session counts its layers from nothing
+        ANovel.EX.EXLayerManager.index = 0;
+        key(game, KeyCode.L);
+        waitLoad(game);
+        game.run(60);
+        Assert.Null(game.line("Layers/fore9"));
+        game.click(30);
+        Assert.Contains("| page two", game.picture);
+        Assert.True(game.picture.IndexOf("Layers/aoi-fore") > game.picture.IndexOf("Layers/sign-fore"));
+    }
 }

@@ -20,5 +20,12 @@ namespace ANovel.EX
 			EXLayer ex = src as EXLayer;
 			if (ex != null){zoomx = ex.zoomx; zoomy = ex.zoomy;}
 		}
+
+		//復元したレイヤーより後に作るものが上になるように
+		public override void restore(StoreData dic)
+		{
+			base.restore(dic);
+			EXLayerManager.index = System.Math.Max(EXLayerManager.index, index + 1);
+		}
 	}
 }

@@ -99,6 +99,9 @@ public class ScenarioTests
         Assert.Equal(5, ANUtility.Calculator("10-2-3"));
         Assert.Equal(2, ANUtility.Calculator("8/2/2"));
         Assert.Equal(14, ANUtility.Calculator("2+3*4"));
+        // a minus after an operator is a sign
+        Assert.Equal(-6, ANUtility.Calculator("2*-3"));
+        Assert.Equal(-100, ANUtility.Calculator("100+-200"));
         Assert.Equal(7, ANUtility.Calculator("x=7", true));
         Assert.Equal(10, ANUtility.Calculator("&x+3"));
         Assert.Equal(3, ANUtility.Calculator("&Math.max(1,3)"));
@@ -112,7 +115,7 @@ public class ScenarioTests
         Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
         try
         {
-            TestGame game = new TestGame().start("[bgm storage=bgm_1 loop=&1||0&&0 volume=&7\\2/4][se storage=se_1 buf=1 volume=0.5][se storage=se_2 buf=2 volume=&0.25*2]\n");
+            TestGame game = new TestGame().start("[bgm storage=bgm_1 loop=&1||0&&0 volume=&7\\2/4][se storage=se_1 buf=1 volume=0.5][se storage=se_2 buf=2 volume=&(0.25)*2]\n");
             Assert.EndsWith("volume=0.75 loop playing", game.line("Main Camera[0]"));
             Assert.Contains("volume=0.5 once", game.line("Main Camera[2]"));
             Assert.Contains("volume=0.5 once", game.line("Main Camera[3]"));

@@ -164,7 +164,7 @@ namespace ANovel
 						}
 						tstr += c;
 					}
-					datas.Add("NUM:" + Calculator(tstr, entity));
+					datas.Add("NUM:" + Calculator(tstr, entity).ToString(CultureInfo.InvariantCulture));
 					i++;
 					tstr = string.Empty;
 					break;
@@ -175,7 +175,8 @@ namespace ANovel
 					{
 						c = data[i];
 						CHARTYPE ct2 = getCharType(c);
-						if(ct2 != CHARTYPE.OPERATOR)
+						//演算子の後の-は符号
+						if(ct2 != CHARTYPE.OPERATOR || c == '-')
 						{
 							break;
 						}
@@ -213,7 +214,7 @@ namespace ANovel
 							}
 							tstr += c;
 						}
-						datas.Add("NUM:" + Calculator(tstr, true));
+						datas.Add("NUM:" + Calculator(tstr, true).ToString(CultureInfo.InvariantCulture));
 						i++;
 						entity = false;
 					}
@@ -225,14 +226,14 @@ namespace ANovel
 							CHARTYPE ct2 = getCharType(c);
 							if(ct2 == CHARTYPE.OPERATOR)
 							{
-								datas.Add("NUM:" + Calculator(tstr, true));
+								datas.Add("NUM:" + Calculator(tstr, true).ToString(CultureInfo.InvariantCulture));
 								break;
 							}
 							tstr += c;
 						}
 						if(data.Length == i)
 						{
-							datas.Add("NUM:" + Calculator(tstr, true));
+							datas.Add("NUM:" + Calculator(tstr, true).ToString(CultureInfo.InvariantCulture));
 						}
 						entity = false;
 					}
@@ -359,7 +360,7 @@ namespace ANovel
 				if(data[i].Substring(0,3) == "OPE")
 				{
 					string op = string.Empty + data[i][4];
-					if("+-".Contains(op))
+					if("+-".Contains(op) && (i == min || data[i-1].Substring(0,3) != "OPE"))
 					{
 						float left = getValueCal(data, min, i - 1);
 						float right = getValueCal(data, i + 1, max);

@@ -51,7 +51,7 @@ public class SPQuakeSubEvent
         tmpPos = toPos;
         qtimer = 0;
         toPos = new Vector2(UnityEngine.Random.Range(-limitPos.x, limitPos.x), UnityEngine.Random.Range(-limitPos.y, limitPos.y));
-        qlimit = UnityEngine.Random.Range(0.02f, 0.05f);
+        qlimit = UnityEngine.Random.Range(20f, 50f);
         if(qlimit + timer > limitTime)
         {
             toPos = Vector2.zero;

@@ -10,7 +10,7 @@ namespace ANovel
     {
         public static void ReadFile( string data, List<AudioLink> link, List<AudioLabel> label )
         {
-            string[] s = data.Split("\n"[0]);
+            string[] s = data.Replace( "\r", string.Empty ).Split("\n"[0]);
 
             foreach ( string line in s )
             {

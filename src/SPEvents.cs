@@ -12,9 +12,9 @@ public class SPQuakeSubEvent
     float qtimer;
     float qlimit;
     Vector2 startPos;
-    Vector2 limitPos = new Vector3(5,5);
-    Vector2 tmpPos = Vector3.zero;
-    Vector2 toPos = Vector3.zero;
+    Vector2 limitPos = new Vector2(5,5);
+    Vector2 tmpPos = Vector2.zero;
+    Vector2 toPos = Vector2.zero;
     float limitTime;
     float timer;
 
@@ -476,13 +476,13 @@ public class ANTrans : ANEvent
             slayers = (SubLayerManager)main.subLayers;
             slayers.tempMainLayer.Clear();
 
-            var tmp = (ANLayer.creatLayer<BGLayer>(slayers.gameObject, layers.bgBack.name,false) as GraphicLayer);
+            GraphicLayer tmp = ANLayer.creatLayer<BGLayer>(slayers.gameObject, layers.bgBack.name,false);
             tmp.copyLayer(layers.bgBack);
             slayers.tempMainLayer.Add(tmp);
 
             foreach(GraphicLayer ly in ((LayerManager)main.layers).back)
             {
-                tmp = (ANLayer.creatLayer<GraphicLayer>(slayers.gameObject, ly.name,false) as GraphicLayer);
+                tmp = ANLayer.creatLayer<GraphicLayer>(slayers.gameObject, ly.name,false);
                 tmp.copyLayer(ly);
                 slayers.tempMainLayer.Add(tmp);
             }

@@ -43,8 +43,8 @@ namespace ANovel.EX
                 obj.Value.craetLayer(true).visible = false;
             }
             //コピー用の背景レイヤー作成
-            if((layers.stage.back) != null)
-            (main.subLayers as SubLayerManager).tempMainLayer.Add((GraphicLayer)layers.stage.back);
+            if(layers.stage.back != null)
+            (main.subLayers as SubLayerManager).tempMainLayer.Add(layers.stage.back);
             //キャラ
             List<GraphicLayer> bl = new List<GraphicLayer>();
             for (int l = 0; l < 5; l++)

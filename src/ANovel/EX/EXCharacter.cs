@@ -33,19 +33,19 @@ namespace ANovel.EX
         {
             if (!back)
             {
-                fore = ANLayer.creatLayer<EXCharacterLayer>(gameObject, objName + "-fore", false) as EXLayer;
+                fore = ANLayer.creatLayer<EXCharacterLayer>(gameObject, objName + "-fore", false);
                 fore.index = EXLayerManager.index++;
                 return fore;
             }
             if (!layers.begintrans)
             {
-                this.back = ANLayer.creatLayer<EXCharacterLayer>(gameObject, objName + "-back", true) as EXLayer;
+                this.back = ANLayer.creatLayer<EXCharacterLayer>(gameObject, objName + "-back", true);
                 this.fore.pear = this.back;
                 this.back.pear = this.fore;
             }
             else
             {
-                this.back = ANLayer.creatLayer<EXCharacterLayer>(layers.sublayer.gameObject, objName + "-back", true) as EXLayer;
+                this.back = ANLayer.creatLayer<EXCharacterLayer>(layers.sublayer.gameObject, objName + "-back", true);
                 if (fore != null)
                 {
                     this.back.copyLayer(fore);
@@ -332,19 +332,19 @@ namespace ANovel.EX
         {
             if (!back)
             {
-                fore = ANLayer.creatLayer<EXImageLayer>(gameObject, objName + "-fore", false) as EXLayer;
+                fore = ANLayer.creatLayer<EXImageLayer>(gameObject, objName + "-fore", false);
                 fore.index = EXLayerManager.index++;
                 return fore;
             }
             if (!layers.begintrans)
             {
-                this.back = ANLayer.creatLayer<EXImageLayer>(gameObject, objName + "-back", true) as EXLayer;
+                this.back = ANLayer.creatLayer<EXImageLayer>(gameObject, objName + "-back", true);
                 this.fore.pear = this.back;
                 this.back.pear = this.fore;
             }
             else
             {
-                this.back = ANLayer.creatLayer<EXImageLayer>(layers.sublayer.gameObject, objName + "-back", true) as EXLayer;
+                this.back = ANLayer.creatLayer<EXImageLayer>(layers.sublayer.gameObject, objName + "-back", true);
                 if (fore != null)
                 {
                     this.back.copyLayer(fore);
@@ -383,11 +383,11 @@ namespace ANovel.EX
             EXLayer layer;
             if (fore)
             {
-                layer = this.fore as EXLayer;
+                layer = this.fore;
             }
             else
             {
-                layer = this.back as EXLayer;
+                layer = this.back;
             }
             if (main)
             {

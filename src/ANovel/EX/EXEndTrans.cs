@@ -97,7 +97,7 @@ namespace ANovel.EX
                 }
             }
             layers.sublayer.indexChange();
-            (main.sound).gameObject.GetComponent<Camera>().clearFlags = CameraClearFlags.Color;
+            main.sound.gameObject.GetComponent<Camera>().clearFlags = CameraClearFlags.Color;
 
 
         }
@@ -128,7 +128,7 @@ namespace ANovel.EX
 
         public override void end()
         {
-            (main.sound).gameObject.GetComponent<Camera>().clearFlags = CameraClearFlags.Depth;
+            main.sound.gameObject.GetComponent<Camera>().clearFlags = CameraClearFlags.Depth;
             layers.begintrans = false;
             layers.endtrans = false;
             //適用して
@@ -295,7 +295,7 @@ namespace ANovel.EX
             param = ANUtility.getJsonTAGData(dic.getString("param"));
             if (active)
             {
-                (main.sound).gameObject.GetComponent<Camera>().clearFlags = CameraClearFlags.Color;
+                main.sound.gameObject.GetComponent<Camera>().clearFlags = CameraClearFlags.Color;
                 redraw = dic.getBool("redraw");
                 cLayer = layers.sublayer.copyLayer;
                 cLayer.startCopyCamera();
@@ -309,7 +309,7 @@ namespace ANovel.EX
                     rule = false;
                 }
                 if (layers.stage.back != null)
-                    (main.subLayers as SubLayerManager).tempMainLayer.Add((GraphicLayer)layers.stage.back);
+                    (main.subLayers as SubLayerManager).tempMainLayer.Add(layers.stage.back);
                 //キャラ
                 List<GraphicLayer> bl = new List<GraphicLayer>();
                 for (int l = 0; l < 5; l++)

@@ -31,19 +31,19 @@ namespace ANovel.EX
         {
             if (!back)
             {
-                fore = ANLayer.creatLayer<EXStageLayer>(gameObject, objName + "-fore", false) as EXLayer;
+                fore = ANLayer.creatLayer<EXStageLayer>(gameObject, objName + "-fore", false);
                 fore.index = EXLayerManager.index++;
                 return fore;
             }
             if (!layers.begintrans)
             {
-                this.back = ANLayer.creatLayer<EXStageLayer>(gameObject, objName + "-back", true) as EXLayer;
+                this.back = ANLayer.creatLayer<EXStageLayer>(gameObject, objName + "-back", true);
                 this.fore.pear = this.back;
                 this.back.pear = this.fore;
             }
             else
             {
-                this.back = ANLayer.creatLayer<EXStageLayer>(layers.sublayer.gameObject, objName + "-back", true) as EXLayer;
+                this.back = ANLayer.creatLayer<EXStageLayer>(layers.sublayer.gameObject, objName + "-back", true);
                 if (fore != null)
                 {
                     this.back.copyLayer(fore);

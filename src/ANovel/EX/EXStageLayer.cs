@@ -60,7 +60,7 @@ namespace ANovel.EX
                 this.fadeTexSizeToLayerSize();
             }
 
-            Vector2 size = new Vector2(((float)zoomx / 100) * param.width, ((float)zoomy / 100) * param.height);
+            Vector2 size = new Vector2((zoomx / 100) * param.width, (zoomy / 100) * param.height);
             this.changeScale(size.x, size.y);
             param.setImageSize(size);
         }

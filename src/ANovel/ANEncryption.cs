@@ -52,23 +52,17 @@ namespace ANovel
 			myRijndaelManaged.Mode = CipherMode.CBC;
 			myRijndaelManaged.KeySize = KeySize;
 			myRijndaelManaged.BlockSize = BlockSize;
-			byte[] Key = new byte[0];
-			byte[] IV = new byte[0];
-			Key = System.Text.Encoding.UTF8.GetBytes (AesKey);
-			IV = System.Text.Encoding.UTF8.GetBytes (AesInitVector);
+			byte[] Key = System.Text.Encoding.UTF8.GetBytes (AesKey);
+			byte[] IV = System.Text.Encoding.UTF8.GetBytes (AesInitVector);
 			
 			// 暗号化
 			ICryptoTransform encryptor = myRijndaelManaged.CreateEncryptor(Key, IV);
 			MemoryStream msEncrypt = new MemoryStream();
 			CryptoStream csEncrypt = new CryptoStream(msEncrypt, encryptor, CryptoStreamMode.Write);
 			
-			byte[] bytes = binData;
-			csEncrypt.Write(bytes, 0, bytes.Length);
+			csEncrypt.Write(binData, 0, binData.Length);
 			csEncrypt.FlushFinalBlock();
-			// byteデータ用配列(encrypted)に暗号化データを格納
-			byte[] encrypted = msEncrypt.ToArray();
-			
-			return encrypted;
+			return msEncrypt.ToArray();
 		}
 		
 		/// <summary>
@@ -87,17 +81,14 @@ namespace ANovel
 			myRijndaelManaged.Mode = CipherMode.CBC;
 			myRijndaelManaged.KeySize = KeySize;
 			myRijndaelManaged.BlockSize = BlockSize;
-			byte[] Key = new byte[0];
-			byte[] IV = new byte[0];
-			Key = System.Text.Encoding.UTF8.GetBytes (AesKey);
-			IV = System.Text.Encoding.UTF8.GetBytes (AesInitVector);
+			byte[] Key = System.Text.Encoding.UTF8.GetBytes (AesKey);
+			byte[] IV = System.Text.Encoding.UTF8.GetBytes (AesInitVector);
 
 			// 復号化
 			ICryptoTransform decryptor = myRijndaelManaged.CreateDecryptor(Key, IV);
-			byte[] cipherBytes = binData;
-			byte[] plainBytes = new byte[cipherBytes.Length];
+			byte[] plainBytes = new byte[binData.Length];
 			
-			MemoryStream msDecrypt = new MemoryStream(cipherBytes);
+			MemoryStream msDecrypt = new MemoryStream(binData);
 			CryptoStream csDecrypt = new CryptoStream(msDecrypt, decryptor, CryptoStreamMode.Read);  
 			csDecrypt.Read(plainBytes, 0, plainBytes.Length);
 			return plainBytes;

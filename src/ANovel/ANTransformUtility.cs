@@ -52,8 +52,7 @@ public class ANTransformUtility
 		// pivot change times the size. Example: with a size of 200x100 and a pivot x going from
 		// 0.5 to 0, delta.x = -0.5*200 = -100. With change=false the image visibly jumps.
 		if(change){
-			Vector2 delta;
-			delta = new Vector2();
+			Vector2 delta = new Vector2();
 			delta.x = (pivot.x - rt.pivot.x) *rt.sizeDelta.x;
 			delta.y = (pivot.y - rt.pivot.y) *rt.sizeDelta.y;
 			rt.anchoredPosition += delta;

@@ -243,8 +243,7 @@ namespace ANovel
 					throw new FormatException();
 				}
 			}
-			float value = getValueCal(datas, 0, datas.Count-1);
-			return value;
+			return getValueCal(datas, 0, datas.Count-1);
 		}
 		public static float getValueCal(List<string> data, int min, int max)
 		{

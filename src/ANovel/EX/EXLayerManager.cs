@@ -375,33 +375,32 @@ namespace ANovel.EX
 
         public override ANLayer GetLayer(string layer)
         {
-            string findlayer = layer.ToString();
-            if (stage.fore != null && stage.fore.ToString() == findlayer)
+            if (stage.fore != null && stage.fore.ToString() == layer)
             {
                 return stage.fore;
             }
-            else if (stage.back != null && stage.back.ToString() == findlayer)
+            else if (stage.back != null && stage.back.ToString() == layer)
             {
                 return stage.back;
             }
             foreach (KeyValuePair<string, EXCharacter> kvp in chara)
             {
-                if (kvp.Value.fore != null && kvp.Value.fore.ToString() == findlayer)
+                if (kvp.Value.fore != null && kvp.Value.fore.ToString() == layer)
                 {
                     return kvp.Value.fore;
                 }
-                else if (kvp.Value.back != null && kvp.Value.back.ToString() == findlayer)
+                else if (kvp.Value.back != null && kvp.Value.back.ToString() == layer)
                 {
                     return kvp.Value.back;
                 }
             }
             foreach (KeyValuePair<string, EXImage> kvp in image)
             {
-                if (kvp.Value.fore != null && kvp.Value.fore.ToString() == findlayer)
+                if (kvp.Value.fore != null && kvp.Value.fore.ToString() == layer)
                 {
                     return kvp.Value.fore;
                 }
-                else if (kvp.Value.back != null && kvp.Value.back.ToString() == findlayer)
+                else if (kvp.Value.back != null && kvp.Value.back.ToString() == layer)
                 {
                     return kvp.Value.back;
                 }

@@ -167,13 +167,12 @@ namespace ANovel.EX
         {
             int pnt = (int)(timer / limitTime) * 3;
             float tim = timer % limitTime / limitTime;
-            List<double> tl = path2;
-            double x = tl[pnt]; ;
-            double xx = tl[pnt + 1];
-            double o = tl[pnt + 2];
-            double x2 = tl[pnt + 3]; ;
-            double xx2 = tl[pnt + 4];
-            double o2 = tl[pnt + 5];
+            double x = path2[pnt];
+            double xx = path2[pnt + 1];
+            double o = path2[pnt + 2];
+            double x2 = path2[pnt + 3];
+            double xx2 = path2[pnt + 4];
+            double o2 = path2[pnt + 5];
             double rx = (x2 - x) * tim + x;
             double ry = (xx2 - xx) * tim + xx;
             double rz = (o2 - o) * tim + o;

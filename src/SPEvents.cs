@@ -797,9 +797,9 @@ public class HideMessage : ANEvent
         completeTrigger = "disp_message";
         messages = main.syslayers.messages;
 
-        foreach (var on in messages)
+        foreach (var o in messages)
         {
-            on.image.fadeClear();
+            o.image.fadeClear();
         }
         this.limitTime = 500;
         main.eventManager.addWaitEvent(this);

@@ -202,14 +202,14 @@ namespace ANovel
             if( Application.isEditor && ANSystemConfig.EditerNoDecryptResource )
             {
                 int nc = Application.dataPath.LastIndexOf("/");
-                string dateP = Application.dataPath.Substring( 0, nc ) + "/ANovel";
+                string root = Application.dataPath.Substring( 0, nc ) + "/ANovel";
 
-                if( Directory.Exists( dateP + "/StreamingResource/ANovel" ) )
+                if( Directory.Exists( root + "/StreamingResource/ANovel" ) )
                 {
                     StreamingPathData = new Dictionary<string, string>();
                     ConvertData( string.Empty, StreamingPathData );
                 }
-                ANSystemConfig.StreamingPath = dateP + "/StreamingResource";
+                ANSystemConfig.StreamingPath = root + "/StreamingResource";
                 NoDecrypt = true;
             }
 
@@ -311,15 +311,15 @@ namespace ANovel
         private static void ConvertData( string path, Dictionary<string,string> list )
         {
             int nc = Application.dataPath.LastIndexOf("/");
-            string dateP = Application.dataPath.Substring( 0, nc ) + "/ANovel/StreamingResource/ANovel" + path;
+            string dir = Application.dataPath.Substring( 0, nc ) + "/ANovel/StreamingResource/ANovel" + path;
 
-            foreach( string str in Directory.GetFiles( dateP ) )
+            foreach( string str in Directory.GetFiles( dir ) )
             {
                 string key = Path.GetFileNameWithoutExtension( str );
                 list[key] = path + "/" + key + Path.GetExtension( str );
             }
 
-            foreach( string str in Directory.GetDirectories( dateP ) )
+            foreach( string str in Directory.GetDirectories( dir ) )
             {
                 string p = str.Replace( @"\", "/" );
                 int n = p.LastIndexOf( '/' );

@@ -126,13 +126,13 @@ namespace ANovel
 
         public static void addResourceLoader( string name, string[] data, int loadIndex = 0 )
         {
-            ResourceLoader data1 = new ResourceLoader();
-            data1.fileName = name;
-            data1.data = data;
-            data1.loadIndex = loadIndex;
-            data1.complete = false;
+            ResourceLoader loader = new ResourceLoader();
+            loader.fileName = name;
+            loader.data = data;
+            loader.loadIndex = loadIndex;
+            loader.complete = false;
 
-            dataList.Add( data1 );
+            dataList.Add( loader );
         }
 
         public static bool containResourceLoader( string name )

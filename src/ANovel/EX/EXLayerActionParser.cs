@@ -345,21 +345,21 @@ namespace ANovel.EX
 				}
 				if(t != null && t.IsObject)
 				{
-					var tid = default(float?);
+					var itemTime = default(float?);
 					foreach (var key in t.Keys) {
 						if(key == "time")
 						{
 							if(t["time"].IsInt)
 							{
-								tid = (float)(int)t["time"];
+								itemTime = (float)(int)t["time"];
 							}
 							else if(t["time"].IsDouble)
 							{
-								tid = (float)(double)t["time"];
+								itemTime = (float)(double)t["time"];
 							}
 						}
 					}
-					res.Add(copyActionInfo(t,tid,over));
+					res.Add(copyActionInfo(t,itemTime,over));
 				}
 				else if(t != null && t.IsArray)
 				{
@@ -458,14 +458,14 @@ namespace ANovel.EX
 		
 		public static ActionSequense creatAction(EXLayer target,System.Collections.Generic.Dictionary<string,string> param)
 		{
-			Dictionary<string, object> g = null;
-			List<Dictionary<string, object>> act_a = null;
+			Dictionary<string, object> actInfo = null;
+			List<Dictionary<string, object>> actInfoList = null;
 			JsonData act = getActionData(param);
 			if(act != null)
 			{
 				if(act.GetJsonType () == JsonType.Array)
 				{
-					act_a = copyActionInfoList(JsonMapper.ToObject<List<JsonData>>(act.ToJson()),null,param);
+					actInfoList = copyActionInfoList(JsonMapper.ToObject<List<JsonData>>(act.ToJson()),null,param);
 				}
 				else
 				{
@@ -483,78 +483,78 @@ namespace ANovel.EX
 							}
 						}
 					}
-					g = copyActionInfo(act,time,param);
+					actInfo = copyActionInfo(act,time,param);
 				}
 			}
 			else if(param.ContainsKey("name") || param.ContainsKey("module"))
 			{
-				g = new Dictionary<string, object>();
-				MethodInfo t = null;
+				actInfo = new Dictionary<string, object>();
+				MethodInfo method = null;
 				if(param.ContainsKey("name"))
 				{
-					t = typeof(ActionMethod).GetMethod(param["name"],new Type[]{typeof(EXLayer),typeof(ActionSequense),typeof(Dictionary<string,object>)});
+					method = typeof(ActionMethod).GetMethod(param["name"],new Type[]{typeof(EXLayer),typeof(ActionSequense),typeof(Dictionary<string,object>)});
 				}
-				if(t == null && param.ContainsKey("module"))
+				if(method == null && param.ContainsKey("module"))
 				{
-					t = typeof(ActionMethod).GetMethod(param["module"],new Type[]{typeof(EXLayer),typeof(ActionSequense),typeof(Dictionary<string,object>)});
+					method = typeof(ActionMethod).GetMethod(param["module"],new Type[]{typeof(EXLayer),typeof(ActionSequense),typeof(Dictionary<string,object>)});
 				}
-				if(t != null)
+				if(method != null)
 				{
-					g["module"] = t.Name;
-					foreach(var ek in actionParam)
+					actInfo["module"] = method.Name;
+					foreach(var key in actionParam)
 					{
-						if(param.ContainsKey(ek))
+						if(param.ContainsKey(key))
 						{
-							g[ek] = param[ek];
+							actInfo[key] = param[key];
 						}
 					}
 					if(param.ContainsKey("time"))
 					{
-						g["time"] = param["time"];
+						actInfo["time"] = param["time"];
 					}
 					if(param.ContainsKey("delay"))
 					{
-						g["delay"] = param["delay"];
+						actInfo["delay"] = param["delay"];
 					}
 					if(param.ContainsKey("nowait"))
 					{
-						g["nowait"] = param["nowait"];
+						actInfo["nowait"] = param["nowait"];
 					}
 				}
 			}
 			ActionSequense res = new ActionSequense();
-			if(g != null && act_a == null)
+			if(actInfo != null && actInfoList == null)
 			{
-				if(g.ContainsKey("module"))
+				if(actInfo.ContainsKey("module"))
 				{
-					var m = typeof(ActionMethod).GetMethod((string)g["module"],new Type[]{typeof(EXLayer),typeof(ActionSequense),typeof(Dictionary<string,object>)});
+					var m = typeof(ActionMethod).GetMethod((string)actInfo["module"],new Type[]{typeof(EXLayer),typeof(ActionSequense),typeof(Dictionary<string,object>)});
 					if(m != null)
 					{
-						m.Invoke(null,new object[]{target,res,g});
+						m.Invoke(null,new object[]{target,res,actInfo});
 					}
 					return res;
 				}
 				else
 				{
-					res.addActions(target,g);
+					res.addActions(target,actInfo);
 					return res;
 				}
 			}
-			else if(g == null && act_a != null)
+			else if(actInfo == null && actInfoList != null)
 			{
-				foreach(var tp in act_a)
+				foreach(var item in actInfoList)
 				{
-					if(tp.ContainsKey("module"))
+					if(item.ContainsKey("module"))
 					{
-						var m = typeof(ActionMethod).GetMethod((string)tp["module"],new Type[]{typeof(EXLayer),typeof(ActionSequense),typeof(Dictionary<string,object>)});
+						var m = typeof(ActionMethod).GetMethod((string)item["module"],new Type[]{typeof(EXLayer),typeof(ActionSequense),typeof(Dictionary<string,object>)});
 						if(m != null)
 						{
-							m.Invoke(null,new object[]{target,res,tp});
+							m.Invoke(null,new object[]{target,res,item});
 						}
 					}
 					else
 					{
-						res.addActions(target,tp);
+						res.addActions(target,item);
 					}
 					res.next();
 				}

@@ -418,26 +418,26 @@ namespace ANovel.EX
             {
                 stage.setActionResult(target as EXStageLayer);
             }
-            foreach (KeyValuePair<string, EXCharacter> chara in chara)
+            foreach (KeyValuePair<string, EXCharacter> kvp in chara)
             {
-                if (chara.Value.fore == target)
+                if (kvp.Value.fore == target)
                 {
-                    chara.Value.setActionResult(target as EXCharacterLayer);
+                    kvp.Value.setActionResult(target as EXCharacterLayer);
                 }
-                else if (chara.Value.back == target)
+                else if (kvp.Value.back == target)
                 {
-                    chara.Value.setActionResult(target as EXCharacterLayer);
+                    kvp.Value.setActionResult(target as EXCharacterLayer);
                 }
             }
-            foreach (KeyValuePair<string, EXImage> image in image)
+            foreach (KeyValuePair<string, EXImage> kvp in image)
             {
-                if (image.Value.fore == target)
+                if (kvp.Value.fore == target)
                 {
-                    image.Value.setActionResult(target as EXImageLayer);
+                    kvp.Value.setActionResult(target as EXImageLayer);
                 }
-                else if (image.Value.back == target)
+                else if (kvp.Value.back == target)
                 {
-                    image.Value.setActionResult(target as EXImageLayer);
+                    kvp.Value.setActionResult(target as EXImageLayer);
                 }
             }
         }

@@ -167,33 +167,33 @@ namespace ANovel.EX
         {
             int pnt = (int)(timer / limitTime) * 3;
             float tim = timer % limitTime / limitTime;
-            double x = path2[pnt];
-            double xx = path2[pnt + 1];
-            double o = path2[pnt + 2];
-            double x2 = path2[pnt + 3];
-            double xx2 = path2[pnt + 4];
-            double o2 = path2[pnt + 5];
-            double rx = (x2 - x) * tim + x;
-            double ry = (xx2 - xx) * tim + xx;
-            double rz = (o2 - o) * tim + o;
-            ANImagerParam param;
+            double fromZoomx = path2[pnt];
+            double fromZoomy = path2[pnt + 1];
+            double fromRotate = path2[pnt + 2];
+            double toZoomx = path2[pnt + 3];
+            double toZoomy = path2[pnt + 4];
+            double toRotate = path2[pnt + 5];
+            double zoomx = (toZoomx - fromZoomx) * tim + fromZoomx;
+            double zoomy = (toZoomy - fromZoomy) * tim + fromZoomy;
+            double rotate = (toRotate - fromRotate) * tim + fromRotate;
+            ANImagerParam p;
             if (!ANUtility.texNull(layer.image.mainTex))
             {
-                param = layer.image.mainParam;
-                param.setNaitiveSize();
+                p = layer.image.mainParam;
+                p.setNaitiveSize();
                 layer.mainTexSizeToLayerSize();
             }
             else
             {
-                param = layer.image.fadeParam;
-                param.setNaitiveSize();
+                p = layer.image.fadeParam;
+                p.setNaitiveSize();
                 layer.fadeTexSizeToLayerSize();
             }
 
-            Vector2 scale = new Vector2((((float)rx) / 100) * param.width, (((float)ry) / 100) * param.height);
+            Vector2 scale = new Vector2(((float)zoomx / 100) * p.width, ((float)zoomy / 100) * p.height);
             layer.changeScale(scale.x, scale.y);
-            param.setImageSize(scale);
-            layer.rotate = (float)rz;
+            p.setImageSize(scale);
+            layer.rotate = (float)rotate;
         }
 
         public override void end()
@@ -204,25 +204,25 @@ namespace ANovel.EX
                 layer.top = (float)path[pointCount * 3 + 1];
                 layer.image.opacity = (float)path[pointCount * 3 + 2];
                 //EX
-                float x = (layer as EXLayer).zoomx = (float)(path2[pointCount * 3]);
-                float xx = (layer as EXLayer).zoomy = (float)(path2[pointCount * 3 + 1]);
-                ANImagerParam param;
+                float zoomx = (layer as EXLayer).zoomx = (float)path2[pointCount * 3];
+                float zoomy = (layer as EXLayer).zoomy = (float)path2[pointCount * 3 + 1];
+                ANImagerParam p;
                 if (!ANUtility.texNull(layer.image.mainTex))
                 {
-                    param = layer.image.mainParam;
-                    param.setNaitiveSize();
+                    p = layer.image.mainParam;
+                    p.setNaitiveSize();
                     layer.mainTexSizeToLayerSize();
                 }
                 else
                 {
-                    param = layer.image.fadeParam;
-                    param.setNaitiveSize();
+                    p = layer.image.fadeParam;
+                    p.setNaitiveSize();
                     layer.fadeTexSizeToLayerSize();
                 }
 
-                Vector2 scale = new Vector2(x / 100 * param.width, xx / 100 * param.height);
+                Vector2 scale = new Vector2(zoomx / 100 * p.width, zoomy / 100 * p.height);
                 layer.changeScale(scale.x, scale.y);
-                param.setImageSize(scale);
+                p.setImageSize(scale);
                 layer.rotate = (float)path2[pointCount * 3 + 2];
                 layers.setActionResult(layer as EXLayer);
             }

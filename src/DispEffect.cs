@@ -63,7 +63,7 @@ public class DispEffect : ANovel.ANEvent
 		// at -640.
 		pos -= (int)(ANovel.ANSystemConfig.scWidth/2f);
 		
-		elm.setFloatValue("top",out(top),130);
+		elm.setFloatValue("top",out top,130);
 		// Example: a default top of 130 with a scHeight of 720 and a height of 200 gives
 		// 130-(360-100) = -130.
 		top -= (int)(ANovel.ANSystemConfig.scHeight/2f) - (int)(back.height/2f);

@@ -48,14 +48,14 @@ public class FadeInImage : ANovel.ANEvent
 		string storage = elm["storage1"];
 		int layer = MayohituInit.strageLayerConvert(storage);
 		string pos = "center";
-		elm.setString("pos1",ref(pos));
+		elm.setString("pos1",ref pos);
 		list.Add(new FadeInImage_Sub(fg[layer],bg[layer],storage,pos));
 		if(elm.ContainsKey("storage2")){
 			
 			storage = elm["storage2"];
 			layer = MayohituInit.strageLayerConvert(storage);
 			pos = "right";
-			elm.setString("pos2",ref(pos));
+			elm.setString("pos2",ref pos);
 			list.Add(new FadeInImage_Sub(fg[layer],bg[layer],storage,pos));
 			
 			if(elm.ContainsKey("storage3")){
@@ -63,7 +63,7 @@ public class FadeInImage : ANovel.ANEvent
 				storage = elm["storage3"];
 				layer = MayohituInit.strageLayerConvert(storage);
 				pos = "left";
-				elm.setString("pos3",ref(pos));
+				elm.setString("pos3",ref pos);
 				list.Add(new FadeInImage_Sub(fg[layer],bg[layer],storage,pos));
 				
 			}

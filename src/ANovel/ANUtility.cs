@@ -23,12 +23,6 @@ namespace ANovel
 			else if(c == '&')return CHARTYPE.ENTITY;
 			return CHARTYPE.CHAR;
 		}
-		static Dictionary<string,int> stage1Dict;
-		static Dictionary<string,int> stage2Dict;
-		static Dictionary<string,int> stage3Dict;
-		static Dictionary<string,int> stage4Dict;
-		static Dictionary<string,int> stage5Dict;
-		static Dictionary<string,int> metDict;
 		//変数
 		public static Dictionary<string,float> variables = new Dictionary<string,float>();
 		//Math.max(1,2)のようにANUtility.Mathのメソッドを呼ぶ

@@ -330,12 +330,9 @@ namespace ANovel.EX
                         }
                     }
                     bl.Sort(delegate(GraphicLayer x, GraphicLayer y)
-            {
-                {
-                    return x.index - y.index;
-                }
-            }
-            );
+                            {
+                                return x.index - y.index;
+                            });
                     foreach (GraphicLayer l2 in bl)
                     {
                         (main.subLayers as SubLayerManager).tempMainLayer.Add(l2);

@@ -71,7 +71,7 @@ namespace ANovel.EX
                         else
                         {
                             layer = null;
-                            endFlag = true; ;
+                            endFlag = true;
                             return;
                         }
                         break;

@@ -133,7 +133,7 @@ namespace ANovel.EX
                         else
                         {
                             layer = null;
-                            endFlag = true; ;
+                            endFlag = true;
                             return;
                         }
                         break;

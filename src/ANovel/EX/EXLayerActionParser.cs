@@ -351,7 +351,7 @@ namespace ANovel.EX
 						{
 							if(t["time"].IsInt)
 							{
-								itemTime = (float)(int)t["time"];
+								itemTime = (int)t["time"];
 							}
 							else if(t["time"].IsDouble)
 							{
@@ -475,7 +475,7 @@ namespace ANovel.EX
 						{
 							if(act["time"].IsInt)
 							{
-								time = (float)(int)act["time"];
+								time = (int)act["time"];
 							}
 							else if(act["time"].IsDouble)
 							{
